@@ -1,0 +1,82 @@
+using PELSATIX.Primitives.Extensions;
+using PELSATIX.Urban.Core.Models.GeometryElements;
+using Rhino;
+using Rhino.Geometry;
+using Rhino.Geometry.Intersect;
+using static Rhino.Render.TextureGraphInfo;
+
+namespace PELSATIX.Urban.Core.Extensions;
+
+public static class Polygon2DExtensions
+{
+    public static Point3d Centroid(this Polygon2D polygon) => Rhino.Geometry.AreaMassProperties.Compute(polygon.Geometry).Centroid;
+
+    public static IEnumerable<Line> Segments(this Polygon2D polygon)
+    {
+        // The last segment joins the final point back to point 0 through the modulo.
+        for (int i = 0; i < polygon.Geometry.PointCount; i++)
+        {
+            var current = polygon.Geometry.Point(i);
+            int nextIndex = (i + 1) % polygon.Geometry.PointCount;
+            var next = polygon.Geometry.Point(nextIndex);
+            yield return new Line(current, next);
+        }
+    }
+
+    public static List<Polygon2D> Split(this Polygon2D polygon, IEnumerable<Curve2D> splitters, double tolerance = 1e-6)
+    {
+        var splittersL = splitters.ToList();
+        // Curved splitters leave the polygon unsplit, so polygon splits use straight cutters only.
+        if (splittersL.Any(x => x.Geometry.Degree > 1))
+            return [polygon];
+
+        var result = PolyCurve2D.Create(polygon.Geometry)!.Split(splitters, tolerance).Select(x => Polygon2D.Create(x.Geometry)).ToList();
+
+        return result;
+    }
+
+    public static List<Point3d> Points(this Polygon2D polygon)
+    {
+        polygon.Geometry.TryGetPolyline(out var polyline);
+
+        return polyline.ToList();
+    }
+
+    public static bool ContainsOrCoincides(this Polygon2D polygon, Line line, double tolerance = 1E-5)
+    {
+        // Any crossing with the outline that is not at an endpoint rejects the line before the
+        // midpoint test.
+        var intersections = Intersection.CurveCurve(polygon.Geometry, line.ToNurbsCurve(), tolerance, tolerance);
+
+        Point3d fromPoint = line.PointAt(0);
+        Point3d toPoint = line.PointAt(1);
+
+        foreach (IntersectionEvent intersection in intersections)
+        {
+            if (!intersection.IsOverlap)
+            {
+                Point3d pA = intersection.PointB;
+
+                // If distance > 0, it's NOT an endpoint
+                if (pA.DistanceTo(fromPoint).GreaterThan(0, 1E-5) && pA.DistanceTo(toPoint).GreaterThan(0, 1E-5))
+                    return false;
+            }
+        }
+
+        // After the crossing check, the midpoint alone decides whether the line runs inside or
+        // along the edge.
+        var mid = polygon.Geometry.Contains(line.PointAt(0.5), Plane.WorldXY, tolerance);
+        if (mid == PointContainment.Unset)
+            return false;
+
+        if (mid == PointContainment.Coincident)
+            return true;
+
+        return mid == PointContainment.Inside;
+    }
+
+    public static PolyCurve2D ToPolyCurve2d(this Polygon2D polygon)
+    {
+        return new PolyCurve2D(polygon.Geometry);
+    }
+}

@@ -1,0 +1,79 @@
+using PELSATIX.Urban.Core.Models.GeometryElements;
+using Rhino.Geometry;
+using Rhino.Geometry.Intersect;
+using PELSATIX.Primitives.Extensions;
+
+namespace PELSATIX.Urban.Core.Extensions;
+
+public static class Profile2DExtensions
+{
+    public static Profile2D WithoutPeripheralVoids(this Profile2D profile, double tolerance = 1e-5)
+    {
+        var infiniteVoids = new List<PolyCurve2D>();
+        var finiteVoids = new List<PolyCurve2D>();
+
+        var polygon = profile.Outline.Geometry;
+        foreach (var x in profile.Holes)
+        {
+            // Counts the hole's vertices that lie within tolerance of the outline.
+            var s = x
+                .Points()
+                .Count(p => polygon.ClosestPoint(p, out var _, tolerance));
+
+            // Holes with at least two vertices on the outline are cut into the outline. Holes
+            // touching it at one vertex or none are kept as holes.
+            if (s > 1)
+                finiteVoids.Add(x);
+            else
+                infiniteVoids.Add(x);
+        }
+
+        Curve[] holeCurves;
+        if (finiteVoids.Count == 0)
+        {
+            holeCurves = [(Curve)polygon];
+        }
+        else
+        {
+            holeCurves = Curve.CreateBooleanDifference(polygon, finiteVoids.Select(x => x.Geometry), tolerance);
+
+            // If the subtraction does not give exactly one region, the profile is returned
+            // unchanged.
+            if (holeCurves.Length != 1)
+                return profile;
+        }
+
+        var updatedProfile = new Profile2D(new PolyCurve2D(holeCurves[0]), infiniteVoids);
+
+        return updatedProfile ?? profile;
+    }
+
+    public static bool Contains(this Profile2D profile, Line line, double tolerance = 1e-5)
+    {
+        if(!profile.Outline.ContainsOrCoincides(line, tolerance))
+            return false;
+
+        var nurbs = line.ToNurbsCurve();
+
+        foreach (var x in profile.Holes)
+        {
+            // A line running within a hole is rejected.
+            if (x.ContainsOrCoincides(line, tolerance))
+                return false;
+
+            var intersections = Intersection.CurveCurve(x.Geometry, nurbs, tolerance, tolerance);
+
+            if (intersections.Count == 0)
+                continue;
+
+            // One crossing is allowed only if it is an overlap or lies at an end of the line, so
+            // the line may touch a hole's edge but not pass through it.
+            if (intersections.Count == 1 && (intersections[0].IsOverlap || intersections[0].ParameterB.AlmostEquals(0, 1e-5) || intersections[0].ParameterB.AlmostEquals(1, 1e-5)))
+                continue;
+            else
+                return false;
+        }
+
+        return true;
+    }
+}

@@ -1,0 +1,6 @@
+namespace PELSATIX.Urban.Core.ModelActions.EditData;
+
+/// <summary>
+/// Record equality compares GeometryIds by list reference, not by contents.
+/// </summary>
+public record ZoneDeletionData(List<Guid> GeometryIds) : IModelEditData;

@@ -1,0 +1,24 @@
+using PELSATIX.Urban.Core.Models.Metrics;
+using System.Text.Json;
+
+namespace PELSATIX.Urban.Core.ModelActions
+{
+    public static class ProjectMetricsJsonSerializer
+    {
+        private static readonly JsonSerializerOptions _jsonOptions = new()
+        {
+            WriteIndented = true
+        };
+
+        public static void Save(ProjectMetrics metrics, string filePath)
+        {
+            var dir = Path.GetDirectoryName(filePath);
+            // GetDirectoryName returns null for a root path; an empty result makes CreateDirectory
+            // throw, so a bare file name fails here.
+            if (dir != null) Directory.CreateDirectory(dir);
+            var json = JsonSerializer.Serialize(metrics, _jsonOptions);
+            // Overwrites any existing file at filePath.
+            File.WriteAllText(filePath, json);
+        }
+    }
+}

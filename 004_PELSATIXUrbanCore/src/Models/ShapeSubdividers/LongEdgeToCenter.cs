@@ -1,0 +1,208 @@
+using PELSATIX.Urban.Core.Models.GeometryElements;
+using Rhino.Geometry;
+
+using System.Runtime.InteropServices;
+
+namespace PELSATIX.Urban.Core.Models.ShapeSubdividers;
+
+/// <summary>
+/// Splits a closed outline into one region per pair of consecutive chosen edges. Each region runs
+/// from the midpoint of one long edge, along the outline, to the midpoint of the next long edge,
+/// then back through the area centroid.
+/// </summary>
+public class LongEdgeToCenter : IShapeSubdivider
+{
+    private int dividerCount;
+    private double tolerance;
+
+    /// <summary>
+    /// A divider count below 2 always returns the profile unchanged, because at least two cut edges
+    /// are needed to bound a region.
+    /// </summary>
+    public LongEdgeToCenter(int _dividerCount = 2, double _tolerance = 0.000001)
+    {
+        this.dividerCount = _dividerCount;
+        this.tolerance = _tolerance;
+    }
+
+    public DivisionResult Run(Profile2D profile)
+    {
+        Rhino.Geometry.PolyCurve outline = profile.Outline.Geometry;
+        Rhino.Geometry.Curve[] segments =
+            ((Rhino.Geometry.Curve)outline).DuplicateSegments();
+        // Keeps the original segment indices of the dividerCount longest segments. Ties in length
+        // keep outline order, because OrderByDescending is a stable sort.
+        List<int> list = ((IEnumerable<(int, Rhino.Geometry.Curve)>)((IEnumerable<Rhino.Geometry.Curve>)
+            segments).Select<Rhino.Geometry.Curve, (int, Rhino.Geometry.Curve)>((Func<Rhino.Geometry.Curve, int, (int, Rhino.Geometry.Curve)>)((x, i) => (i, x))).OrderByDescending<(int, Rhino.Geometry.Curve), double>(
+            (Func<(int, Rhino.Geometry.Curve), double>)(x => ((Rhino.Geometry.Curve)x.Item2).GetLength()))).Take<(int, Rhino.Geometry.Curve)>(this.dividerCount).Select<(int, Rhino.Geometry.Curve), int>((Func<(int, Rhino.Geometry.Curve), int>)(x => x.Item1)).ToList<int>();
+        List<Rhino.Geometry.Polyline> polylineList;
+        List<Curve2D> curve2DList;
+        // With fewer than two usable edges, the result is the input profile as the only part, with
+        // no divider curves.
+        if (list.Count < 2)
+        {
+            List<Profile2D> profileList = new List<Profile2D>(1);
+            CollectionsMarshal.SetCount<Profile2D>((List<Profile2D>)profileList,
+                1);
+            Span<Profile2D> span = CollectionsMarshal.AsSpan<Profile2D>((List<Profile2D>)profileList);
+            int index = 0;
+            span[index] = profile;
+            return new DivisionResult((IReadOnlyList<Profile2D>)profileList,
+                (IReadOnlyList<Curve2D>)new List<Curve2D>());
+        }
+
+        // Each wedge is clipped against the outline, so concave outlines give only the parts lying
+        // inside the plot. One wedge can yield several polylines.
+        List<PolylineCurve> regions = ToRegions(profile.Outline.Geometry, list);
+        polylineList = new List<Rhino.Geometry.Polyline>();
+        foreach (PolylineCurve intersection in regions)
+        {
+            var polylines = Rhino.Geometry.Curve.CreateBooleanIntersection(
+                    profile.Outline.Geometry,
+                    (Rhino.Geometry.Curve)intersection,
+                    this.tolerance)
+                .SelectMany<Rhino.Geometry.Curve, Rhino.Geometry.Polyline>(
+                    (Func<Rhino.Geometry.Curve, IEnumerable<Rhino.Geometry.Polyline>>)(x =>
+                        LongEdgeToCenter.CurveToPolylines(x, this.tolerance))).ToList<Rhino.Geometry.Polyline>();
+            polylineList.AddRange((IEnumerable<Rhino.Geometry.Polyline>)polylines);
+        }
+
+        // The divider curves are the chosen long segments in length order. They are not the cut
+        // lines through the centroid.
+        curve2DList = ((IEnumerable<int>)list)
+            .Select<int, Curve2D>((Func<int, Curve2D>)(x =>
+                new Curve2D(segments[x], Guid.NewGuid()))).ToList<Curve2D>();
+        // The resulting profiles carry no holes, even if the input profile had any.
+        return new DivisionResult(polylineList.Select<Rhino.Geometry.Polyline, Profile2D>(
+                (Func<Rhino.Geometry.Polyline, Profile2D>)(x => new Profile2D(
+                    new PolyCurve2D(x.ToPolylineCurve()),
+                        new List<PolyCurve2D>())))
+            .ToList<Profile2D>(), (IReadOnlyList<Curve2D>)curve2DList);
+    }
+
+    private List<PolylineCurve> ToRegions(
+        Rhino.Geometry.PolyCurve outline,
+        List<int> divisionSegments)
+    {
+        Point3d centroid = AreaMassProperties.Compute(outline).Centroid;
+        List<PolylineCurve> polylineCurveList = new List<PolylineCurve>();
+        Rhino.Geometry.Curve[] array1 = outline.DuplicateSegments();
+        // This sorts the caller's list in place, so region order follows the outline rather than
+        // edge length. The last region wraps from the highest index back to the lowest.
+        divisionSegments.Sort();
+        for (int index1 = 0; index1 < divisionSegments.Count; ++index1)
+        {
+            int thisSegmentIndex = divisionSegments[index1];
+            // For example, with indices [1, 4], the regions are 1→4 and 4→1 (wrapping).
+            int nextSegmentIndex =
+                divisionSegments[(index1 + 1) % divisionSegments.Count];
+            Point3d pointAtMid1 = array1[thisSegmentIndex].PointAtMid;
+            // Control points of the NURBS form are treated as the outline's vertices. This assumes
+            // a closed polyline outline of degree 1, whose last point repeats the first.
+            List<Point3d> list1 = LongEdgeToCenter.GetInterveningPoints(
+                ((IEnumerable<ControlPoint>)((Rhino.Geometry.Curve)outline).ToNurbsCurve().Points)
+                .Select<ControlPoint, Point3d>(
+                    (Func<ControlPoint, Point3d>)(x => new Point3d(x.X, x.Y, x.Z))).ToList<Point3d>(),
+                thisSegmentIndex, nextSegmentIndex).ToList<Point3d>();
+            Point3d pointAtMid2 = array1[nextSegmentIndex].PointAtMid;
+            // The ring is: mid of this edge, the vertices between, mid of the next edge, the
+            // centroid, then back to the start.
+            PolylineCurve polylineCurve = new PolylineCurve(
+                ((IEnumerable<Point3d>)list1)
+                .Prepend<Point3d>(pointAtMid1).Append<Point3d>(pointAtMid2)
+                .Append<Point3d>(centroid).Append<Point3d>(pointAtMid1));
+            polylineCurveList.Add(polylineCurve);
+        }
+
+        return polylineCurveList;
+    }
+
+    private static List<Rhino.Geometry.Polyline> CurveToPolylines(
+        Rhino.Geometry.Curve curve,
+        double tolerance)
+    {
+        Rhino.Geometry.Polyline polyline;
+        // Polyline-shaped curves pass through directly. Others are approximated by chaining their
+        // segment endpoints, so any curvature inside a segment is lost.
+        if (curve.TryGetPolyline(out polyline))
+        {
+            List<Rhino.Geometry.Polyline> polylineList = new List<Rhino.Geometry.Polyline>(1);
+            CollectionsMarshal.SetCount<Rhino.Geometry.Polyline>((List<Rhino.Geometry.Polyline>)polylineList,
+                1);
+            Span<Rhino.Geometry.Polyline> span = CollectionsMarshal.AsSpan<Rhino.Geometry.Polyline>((List<
+                Rhino.Geometry.Polyline>)polylineList);
+            int index = 0;
+            span[index] = polyline;
+            return polylineList;
+        }
+
+        Rhino.Geometry.Curve[] curveArray = curve.DuplicateSegments();
+        if (curveArray == null || curveArray.Length == 0)
+        {
+            return new List<Rhino.Geometry.Polyline>();
+        }
+
+        Rhino.Geometry.Polyline polyline1 = new Rhino.Geometry.Polyline();
+        ((Rhino.Collections.RhinoList<Point3d>)polyline1).Add(curve.PointAtStart);
+        Rhino.Geometry.Polyline polyline2 = polyline1;
+        Rhino.Geometry.Curve[] array = curveArray;
+        for (int index = 0; index < array.Length; ++index)
+        {
+            Rhino.Geometry.Curve curve1 = array[index];
+            ((Rhino.Collections.RhinoList<Point3d>)polyline2).Add(curve1.PointAtEnd);
+        }
+
+        if (((Rhino.Collections.RhinoList<Point3d>)polyline2).Count < 2)
+        {
+            return new List<Rhino.Geometry.Polyline>();
+        }
+
+        int index1 = ((Rhino.Collections.RhinoList<Point3d>)polyline2).Count - 1;
+        // This drops a closing point that duplicates the start within tolerance, which leaves the
+        // polyline open.
+        if (index1 > 0 && ((Rhino.Collections.RhinoList<Point3d>)polyline2)[index1]
+                .DistanceTo(((Rhino.Collections.RhinoList<Point3d>)polyline2)[0]) < tolerance)
+        {
+            ((Rhino.Collections.RhinoList<Point3d>)polyline2).RemoveAt(index1);
+        }
+
+        List<Rhino.Geometry.Polyline> polylineList1 = new List<Rhino.Geometry.Polyline>(1);
+        CollectionsMarshal.SetCount<Rhino.Geometry.Polyline>((List<Rhino.Geometry.Polyline>)polylineList1,
+            1);
+        Span<Rhino.Geometry.Polyline> span1 = CollectionsMarshal.AsSpan<Rhino.Geometry.Polyline>(polylineList1);
+        int index2 = 0;
+        span1[index2] = polyline2;
+        return polylineList1;
+    }
+
+    private static IEnumerable<Point3d> GetInterveningPoints(
+        List<Point3d> points,
+        int thisSegmentIndex,
+        int nextSegmentIndex)
+    {
+        if (thisSegmentIndex < 0 || nextSegmentIndex < 0)
+        {
+            yield break;
+        }
+
+        // The count excludes the repeated closing point. For example, 5 points (a closed square)
+        // give count 4, and vertex indices wrap modulo 4.
+        int count = points.Count - 1;
+        // Segment i ends at vertex i+1. The walk yields the vertices from the end of this segment
+        // up to, but not including, the end of the next segment.
+        int thisPointIndex = (thisSegmentIndex + 1) % count;
+        int lastPointIndex = (nextSegmentIndex + 1) % count;
+        // Equal start and stop (adjacent or identical segments) yield nothing. The region then has
+        // only the two midpoints and the centroid.
+        if (thisPointIndex == lastPointIndex)
+        {
+            yield break;
+        }
+
+        while (thisPointIndex != lastPointIndex)
+        {
+            yield return points[thisPointIndex];
+            thisPointIndex = (thisPointIndex + 1) % count;
+        }
+    }
+}

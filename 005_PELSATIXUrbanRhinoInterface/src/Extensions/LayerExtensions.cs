@@ -1,0 +1,32 @@
+using Rhino.DocObjects;
+
+namespace PELSATIX.Urban.RhinoInterface.Extensions
+{
+  /// <summary>
+  /// Provides extension methods for working with Rhino layer objects.
+  /// </summary>
+  public static class LayerExtensions
+  {
+    /// <summary>
+    /// Returns a list of descendant layers that have no children (leaf layers).
+    /// </summary>
+    /// <param name="layer">The parent layer to search within</param>
+    /// <returns>List of leaf descendant layers, or just [layer] if no children exist</returns>
+    public static List<Layer> GetLeafChildren(this Layer layer)
+    {
+      // Passing true collects all descendants, not just direct children, so each must then be
+      // tested for having no children.
+      Layer[] leafLayers = layer.GetChildren(true);
+      // A layer without descendants counts as its own single leaf.
+      if(leafLayers.Length == 0) return [layer];
+      List<Layer> result = new();
+      foreach (var leafLayer in leafLayers)
+      {
+        var children = leafLayer.GetChildren();
+        // A null child array fails this test, so such a layer is not counted as a leaf.
+        if (children?.Length == 0) result.Add(leafLayer);
+      }
+      return result;
+    }
+  }
+}
