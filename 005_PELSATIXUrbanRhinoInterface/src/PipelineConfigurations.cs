@@ -44,7 +44,7 @@ public static class PipelineConfigurations
     public static RhinoUrbanModelPipeline WithBuildingAddOrUpdateSteps(this RhinoUrbanModelPipeline pipeline)
     {
         pipeline
-            .WithUrbanElementStep(new AddBuildingStep(loggerFactory: pipeline.LoggerFactory))
+            .WithUrbanElementStep(new AddBuildingStep(_loggerFactory: pipeline.LoggerFactory))
             .WithUrbanElementStep(new UpdateBuildingStep(pipeline.LoggerFactory));
         return pipeline;
     }
@@ -171,7 +171,7 @@ public static class PipelineConfigurations
 
     public static RhinoUrbanModelPipeline WithLanduseListEditSteps(this RhinoUrbanModelPipeline pipeline)
     {
-        pipeline.WithUrbanElementStep(new ModifyModelUsesStep(loggerFactory: pipeline.LoggerFactory));
+        pipeline.WithUrbanElementStep(new ModifyModelUsesStep(_loggerFactory: pipeline.LoggerFactory));
         return pipeline;
     }
 
@@ -199,7 +199,7 @@ public static class PipelineConfigurations
                 new Pipeline.RhinoDataGatherSteps.DocLoadGatherStep(
                     model,
                     doc.ModelAbsoluteTolerance,
-                    logger: pipeline.LoggerFactory
+                    _loggerFactory: pipeline.LoggerFactory
                 )
             )
             .WithDataGatherStep(
@@ -209,7 +209,7 @@ public static class PipelineConfigurations
             )
             .WithUrbanElementStep(new ResetUrbanElementsStep())
             .WithUrbanElementStep(new AddTransitStep(pipeline.LoggerFactory))
-            .WithUrbanElementStep(new AddBuildingStep(loggerFactory: pipeline.LoggerFactory))
+            .WithUrbanElementStep(new AddBuildingStep(_loggerFactory: pipeline.LoggerFactory))
             .WithUrbanElementStep(new AddZoneStep(pipeline.LoggerFactory))
             .WithUrbanElementStep(new AddParcelBoundaryStep(pipeline.LoggerFactory))
             .WithUrbanElementStep(new PELSATIX.Urban.Core.ModelActions.TransitSurfaceUnioner(loggerFactory: pipeline.LoggerFactory))

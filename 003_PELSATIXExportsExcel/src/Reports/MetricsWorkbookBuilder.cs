@@ -84,11 +84,10 @@ public static class MetricsWorkbookBuilder
 		return new ExcelWorksheetDefinition(
 			worksheetName,
 			[composer.Build()],
-			new VerticalBlockPlacementStrategy(),
+			new VerticalBlockPlacementStrategy(0),
 			new ExcelCellAddress(1, 1),
 			new ExcelWorksheetOptions(
-				FreezeHeaderRow: true,
-				FreezeTitleRows: 2,
+				FrozenRowCount: 2,
 				ColumnWidths: new Dictionary<int, double>
 				{
 					[1] = 28,

@@ -7,7 +7,8 @@ namespace PELSATIX.Urban.Core.ModelActions
     {
         private static readonly JsonSerializerOptions _jsonOptions = new()
         {
-            WriteIndented = true
+            WriteIndented = true,
+            IncludeFields = true
         };
 
         public static void Save(ProjectMetrics metrics, string filePath)

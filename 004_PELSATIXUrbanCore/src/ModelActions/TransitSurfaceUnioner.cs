@@ -11,10 +11,10 @@ public class TransitSurfaceUnioner : IUrbanModelStep
     private readonly double tolerance;
     private readonly ILogger _logger;
 
-    public TransitSurfaceUnioner(double _tolerance = 0.001, ILoggerFactory? _loggerFactory = null)
+    public TransitSurfaceUnioner(double _tolerance = 0.001, ILoggerFactory? loggerFactory = null)
     {
         tolerance = _tolerance;
-        _logger = (_loggerFactory ?? NullLoggerFactory.Instance).CreateLogger<TransitSurfaceUnioner>();
+        _logger = (loggerFactory ?? NullLoggerFactory.Instance).CreateLogger<TransitSurfaceUnioner>();
     }
 
     public StepResult Run(UrbanModel model, List<IModelEditData> creationData)

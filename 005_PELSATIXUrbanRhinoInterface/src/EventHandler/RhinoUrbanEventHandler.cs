@@ -92,11 +92,11 @@ namespace PELSATIX.Urban.RhinoInterface.EventHandler
 
         #region public events
 
-        public event EventHandler? SelectionChanged;
+        public event System.EventHandler? SelectionChanged;
         /// <summary>
         /// Occurs after an idle batch processed urban edits.
         /// </summary>
-        public event EventHandler? ModelChanged;
+        public event System.EventHandler? ModelChanged;
 
         #endregion
 

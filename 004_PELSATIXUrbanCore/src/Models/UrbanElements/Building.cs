@@ -109,7 +109,7 @@ public class Building : IUrbanElement, UrbanGraph.IGraphableAsNode
         }
         this.Footprint = footprint;
         this.Envelope = new BrepElement(
-            brep: envelope.DuplicateBrep(),
+            geometry: envelope.DuplicateBrep(),
             id: Guid.NewGuid()
         );
         this.NodePoint = GetRepresentativeCenter();
@@ -134,7 +134,7 @@ public class Building : IUrbanElement, UrbanGraph.IGraphableAsNode
             throw new ArgumentException("At least one floor plate is required.", nameof(existingPlates));
         }
         this.Envelope = new BrepElement(
-            brep: envelope.DuplicateBrep(),
+            geometry: envelope.DuplicateBrep(),
             id: Guid.NewGuid()
         );
         this.FloorPlates = existingPlates.ToList();

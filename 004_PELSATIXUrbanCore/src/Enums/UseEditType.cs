@@ -1,0 +1,8 @@
+namespace PELSATIX.Urban.Core.Enums;
+
+public enum UseEditType
+{
+    Add,
+    Edit,
+    Remove
+}

@@ -1,0 +1,6 @@
+namespace PELSATIX.Urban.Core.Models.Metrics;
+
+public interface IMetrics
+{
+    Guid SourceElementId { get; }
+}

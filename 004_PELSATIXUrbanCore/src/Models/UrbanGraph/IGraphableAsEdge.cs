@@ -1,0 +1,6 @@
+namespace PELSATIX.Urban.Core.Models.UrbanGraph;
+
+public interface IGraphableAsEdge
+{
+    Curve GraphableGeometry { get; }
+}
