@@ -48,6 +48,7 @@ public class StartUI_PELSATIXUrban : Command
                 // client to connect receives the current state.
                 new RhinoUrbanModelPipeline(doc, UrbanModel.Instance, loggerFactory)
                 .WithDocModelLoad(doc)
+                .WithEventHandler(Urban_RhinoPlugin.Instance.EventHandler)
                 .Run();
 
             WebSocketUiServer.CacheModelState(new ModelStateMessage(UrbanModel.Instance));

@@ -13,7 +13,7 @@ namespace PELSATIX.Urban.RhinoPlugin.HTML_UI;
 public static class WebSocketUiServer
 {
 	private static WebSocketServer _server;
-	private static readonly JsonSerializerOptions JsonOptions = new() {
+	internal static readonly JsonSerializerOptions JsonOptions = new() {
 		PropertyNamingPolicy = JsonNamingPolicy.CamelCase
 	};
 	private static readonly object _selectionMessageLock = new();

@@ -14,12 +14,10 @@ internal static class G
     internal static Vector3d Sub(Point3d a, Point3d b) => new(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
     internal static Point3d Add(Point3d p, Vector3d v, double s = 1) => new(p.X + v.X * s, p.Y + v.Y * s, p.Z + v.Z * s);
     internal static Vector3d Scale(Vector3d v, double s) => new(v.X * s, v.Y * s, v.Z * s);
-    internal static Vector3d Plus(Vector3d a, Vector3d b) => new(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
     internal static double Dot(Vector3d a, Vector3d b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
     internal static Vector3d Cross(Vector3d a, Vector3d b) => new(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
     internal static double Len(Vector3d v) => Math.Sqrt(Dot(v, v));
     internal static Vector3d Unit(Vector3d v) => Scale(v, 1 / Len(v));
-    internal static Vector3d Neg(Vector3d v) => new(-v.X, -v.Y, -v.Z);
     internal static Point3d Lerp(Point3d a, Point3d b, double s) => s == 0 ? a : s == 1 ? b : new(a.X + (b.X - a.X) * s, a.Y + (b.Y - a.Y) * s, a.Z + (b.Z - a.Z) * s);
 
     /// <summary>Newell normal of a polygon (open vertex list or with closing point): length = twice the area.</summary>
@@ -121,12 +119,4 @@ internal static class G
     }
 
     internal static Point3d[] Open(IReadOnlyList<Point3d> closed) => closed[0] == closed[^1] ? [.. closed.Take(closed.Count - 1)] : [.. closed];
-
-    internal static double DistToSegment(Point3d p, Point3d a, Point3d b)
-    {
-        var ab = Sub(b, a);
-        var l2 = Dot(ab, ab);
-        var s = l2 == 0 ? 0 : Math.Clamp(Dot(Sub(p, a), ab) / l2, 0, 1);
-        return p.DistanceTo(Lerp(a, b, s));
-    }
 }

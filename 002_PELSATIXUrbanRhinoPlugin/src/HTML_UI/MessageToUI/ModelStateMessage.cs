@@ -133,15 +133,15 @@ public class ModelStateMessage : IMessageToUI
         // 4. Build StudyAreaDataForUI
         // -------------------------
         return new StudyAreaDataForUI(
-            ZoneName: zone.ZoneName,
-            TransitLengths: transitLengths,
-            TransitAreas: transitAreas,
-            LandUseLand: landUseLand,
-            LandUseBuilt: landUseBuilt,
-            TotalLandArea: zone.TotalLandArea,
+            StudyName: zone.ZoneName,
+            RoadLengthData: transitLengths,
+            RoadAreaData: transitAreas,
+            UrbanLandAreaData: landUseLand,
+            UrbanBuiltAreaData: landUseBuilt,
+            TotalArea: zone.TotalLandArea,
             TotalBuiltArea: zone.TotalBuiltArea,
             FAR: zone.FAR,
-            CoverageArea: zone.CoveragePercentage
+            LandCoverage: zone.CoveragePercentage
         );
     }
     

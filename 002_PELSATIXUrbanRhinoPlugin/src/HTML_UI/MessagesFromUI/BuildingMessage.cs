@@ -1,4 +1,5 @@
 using PELSATIX.Urban.Core;
+using PELSATIX.Urban.Core.Models;
 using PELSATIX.Urban.RhinoInterface;
 using PELSATIX.Urban.RhinoInterface.EventHandler;
 using PELSATIX.Urban.RhinoInterface.Logging;
