@@ -38,6 +38,7 @@ namespace PELSATIX.Urban.Core.ModelActions
             // and no new one is added, so the move merges into the existing floor.
             if (existingAtZ)
             {
+                parentBuilding.FloorPlates.Remove(oldPlate);
                 return new StepResult(new List<Guid>(), oldPlate.GetGeometryIds());
             }
 
