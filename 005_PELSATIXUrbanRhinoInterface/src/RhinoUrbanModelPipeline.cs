@@ -206,6 +206,8 @@ public class RhinoUrbanModelPipeline
     private void AddRhinoObjects(List<Guid> addedIds)
     {
         var elementsToOutput = FilterElementsToAdd(addedIds);
+        // Elements are output whole, so whatever of them is still in the document goes first.
+        DeleteRhinoObjects(elementsToOutput.SelectMany(e => e.GetGeometryIds()).ToList());
 
         foreach (var outputter in this._outputters) 
         {

@@ -25,10 +25,11 @@ namespace PELSATIX.Urban.RhinoInterface.Pipeline.Outputters
 
 		public void Run(UrbanModel model, RhinoDoc doc, List<IUrbanElement> elements)
 		{
-			// Surfaces come from the model, not from the elements list, so this outputs the same
-			// set whatever elements are passed.
+			// Surfaces come from the model, not from the elements list; those still in the
+			// document are not output again.
 			foreach (var (profile, transitType) in model.TransitSurfaces)
 			{
+				if (doc.Objects.FindId(profile.Id) != null) continue;
 				RhinoOutputHelper.OutputGeometry(
 					doc,
 					profile,
