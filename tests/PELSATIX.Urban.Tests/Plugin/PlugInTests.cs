@@ -37,6 +37,20 @@ public sealed class PlugInTests : PlugInDocument
     }
 
     [Fact]
+    public void SelectingACenterlinePublishesItsSelectionMetrics()
+    {
+        Run(new AddTransit_PELSATIXUrban(), "Width=8", Id(new PolylineCurve([new(0, 50, 0), new(100, 50, 0)])), "");
+
+        Doc.Objects.Select(Model.Transits[0].Id, true);
+
+        static System.Text.Json.JsonElement Transits() =>
+            System.Text.Json.JsonDocument.Parse(WebSocketUiServer.LatestSelectionMessageJson()).RootElement.GetProperty("transits");
+        Assert.Equal((1, 100.0, 800.0), (Transits().GetProperty("count").GetInt32(), Transits().GetProperty("runningLength").GetDouble(), Transits().GetProperty("area").GetDouble()));
+        Doc.Objects.UnselectAll();
+        Assert.Equal(0, Transits().GetProperty("count").GetInt32());
+    }
+
+    [Fact]
     public async Task StartUiLoadsTheDocumentAndServesThePageUntilTheWindowCloses()
     {
         AddBuilding("Count=2");
