@@ -1,5 +1,6 @@
 // Stand-in for the Rhino SDK (RhinoCommon).
 using System.Globalization;
+using System.Numerics;
 
 namespace Rhino.Input.Custom;
 
@@ -9,26 +10,32 @@ internal interface INumberOption
     string? TrySet(string text);
 }
 
-public class OptionDouble : INumberOption
+/// <summary>A number option: the typed value must parse with the given styles and lie within the limits.</summary>
+public abstract class NumberOption<T> : INumberOption where T : struct, INumber<T>
 {
-    private readonly double _lowerLimit;
-    private readonly double _upperLimit;
+    private readonly T _lowerLimit;
+    private readonly T _upperLimit;
+    private readonly NumberStyles _styles;
+    private readonly string _invalidText;
 
-    public OptionDouble(double initialValue, double lowerLimit, double upperLimit)
+    private protected NumberOption(T initialValue, T lowerLimit, T upperLimit, NumberStyles styles, string invalidText)
     {
         CurrentValue = initialValue;
         _lowerLimit = lowerLimit;
         _upperLimit = upperLimit;
+        _styles = styles;
+        _invalidText = invalidText;
     }
 
-    public double CurrentValue { get; set; }
+    public T CurrentValue { get; set; }
 
-    string INumberOption.Text => CurrentValue.ToString(CultureInfo.InvariantCulture);
+    string INumberOption.Text => CurrentValue.ToString(null, CultureInfo.InvariantCulture);
 
     string? INumberOption.TrySet(string text)
     {
-        if (!double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var value))
-            return "Invalid number.";
+        if (!T.TryParse(text, _styles, CultureInfo.InvariantCulture, out var value))
+            return _invalidText;
+        // NaN fails both comparisons and is refused.
         if (!(value >= _lowerLimit && value <= _upperLimit))
             return FormattableString.Invariant($"Number must be between {_lowerLimit} and {_upperLimit}.");
         CurrentValue = value;
@@ -36,32 +43,11 @@ public class OptionDouble : INumberOption
     }
 }
 
-public class OptionInteger : INumberOption
-{
-    private readonly int _lowerLimit;
-    private readonly int _upperLimit;
+public class OptionDouble(double initialValue, double lowerLimit, double upperLimit)
+    : NumberOption<double>(initialValue, lowerLimit, upperLimit, NumberStyles.Float, "Invalid number.");
 
-    public OptionInteger(int initialValue, int lowerLimit, int upperLimit)
-    {
-        CurrentValue = initialValue;
-        _lowerLimit = lowerLimit;
-        _upperLimit = upperLimit;
-    }
-
-    public int CurrentValue { get; set; }
-
-    string INumberOption.Text => CurrentValue.ToString(CultureInfo.InvariantCulture);
-
-    string? INumberOption.TrySet(string text)
-    {
-        if (!int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out var value))
-            return "Invalid integer.";
-        if (value < _lowerLimit || value > _upperLimit)
-            return FormattableString.Invariant($"Number must be between {_lowerLimit} and {_upperLimit}.");
-        CurrentValue = value;
-        return null;
-    }
-}
+public class OptionInteger(int initialValue, int lowerLimit, int upperLimit)
+    : NumberOption<int>(initialValue, lowerLimit, upperLimit, NumberStyles.Integer, "Invalid integer.");
 
 public class CommandLineOption
 {
