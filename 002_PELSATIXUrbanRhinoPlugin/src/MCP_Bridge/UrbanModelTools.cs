@@ -17,11 +17,6 @@ namespace PELSATIX.Urban.RhinoPlugin.MCP_Bridge;
 /// </summary>
 internal class UrbanModelTools
 {
-    /// <summary>
-    /// The options of the saved metrics file; fields are included so value tuples are written.
-    /// </summary>
-    private static readonly JsonSerializerOptions MetricsJsonOptions = new() { WriteIndented = true, IncludeFields = true };
-
     private readonly RhinoDoc _doc;
     private readonly UrbanModel _model;
 
@@ -84,7 +79,8 @@ internal class UrbanModelTools
 
         // The handler's lock keeps ModelChanged quiet during the run, so the state is published here.
         WebSocketUiServer.Publish(new ModelStateMessage(_model));
-        return JsonSerializer.Serialize(metrics, MetricsJsonOptions);
+        // The options of the saved metrics file, so value tuples are written too.
+        return JsonSerializer.Serialize(metrics, PELSATIX.Urban.Core.ModelActions.ProjectMetricsJsonSerializer._jsonOptions);
     }
 
     /// <summary>

@@ -5,7 +5,7 @@ namespace PELSATIX.Urban.Core.ModelActions
 {
     public static class ProjectMetricsJsonSerializer
     {
-        private static readonly JsonSerializerOptions _jsonOptions = new()
+        internal static readonly JsonSerializerOptions _jsonOptions = new()
         {
             WriteIndented = true,
             IncludeFields = true
