@@ -152,7 +152,7 @@ internal class McpBridgeBehavior : WebSocketBehavior
             }
 
             // Exceptions thrown by the tool come back wrapped in TargetInvocationException, so the
-            // error text sent below is the wrapper's message rather than the tool's.
+            // error text sent below is the inner (the tool's own) message.
             var result = toolMethod.Method.Invoke(tools, invokeArgs);
             // A void tool or null result is returned as an empty text item.
             var output = result?.ToString() ?? "";
@@ -171,7 +171,7 @@ internal class McpBridgeBehavior : WebSocketBehavior
         }
         catch (Exception ex)
         {
-            SendError(requestId, $"Tool execution error: {ex.Message}");
+            SendError(requestId, $"Tool execution error: {(ex.InnerException ?? ex).Message}");
         }
     }
 

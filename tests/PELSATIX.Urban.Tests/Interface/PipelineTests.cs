@@ -86,6 +86,8 @@ public class PipelineTests
         Assert.Equal(8100, loaded.Parcels.Single().Outline.Area(), 6);
         Assert.Equal("Retail", loaded.Parcels[0].Use.Name);
         Assert.Equal(built.Buildings[0].Envelope.Volume(), loaded.Buildings.Single().Envelope.Volume(), 6);
+        Assert.Equal(built.Buildings[0].FloorPlates.Count, loaded.Buildings[0].FloorPlates.Count);
+        Assert.Equal(built.ProjectMetrics!.TotalBuiltUpArea, loaded.ProjectMetrics!.TotalBuiltUpArea, 6);
         Assert.Equal(("North", 140.0 * 140), (loaded.Zones.Single().Name, loaded.Zones[0].Boundary.Area()));
         Assert.Equal(built.ProjectMetrics!.TotalLandArea, loaded.ProjectMetrics!.TotalLandArea, 6);
         Assert.Equal([offGround], doc.Objects.Select(o => o.Id).Intersect(before));

@@ -100,6 +100,7 @@ public sealed class McpBridgeTests : UiSession
 
         Assert.Equal("Unknown tool: add_tree", Error("""{"type":"ToolCall","requestId":"r1","tool":"add_tree"}"""));
         Assert.Equal("Missing required parameter: width", Error("""{"type":"ToolCall","requestId":"r1","tool":"add_transit","arguments":{"centerline":{"points":[]}}}"""));
+        Assert.Equal("Tool execution error: Zone name must not be empty.", Error("""{"type":"ToolCall","requestId":"r1","tool":"add_zone","arguments":{"boundary":{"points":[{"x":0,"y":0},{"x":5,"y":0},{"x":5,"y":5}]},"name":""}}"""));
         Assert.StartsWith("Bridge error:", Error("{\"type\":"));
         Assert.Empty(Model.Transits);
     }

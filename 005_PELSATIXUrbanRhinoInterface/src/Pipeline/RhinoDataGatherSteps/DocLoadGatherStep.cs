@@ -185,9 +185,9 @@ public class DocLoadGatherStep : IRhinoDataGatherStep
                 var centroidProps = AreaMassProperties.Compute(plateCurve);
                 var centroid = centroidProps?.Centroid;
 
-                // The strict flag in the inside test rejects centroids that lie on the envelope
-                // surface.
-                if (centroid.HasValue && envelopeBrep.IsPointInside(centroid.Value, doc.ModelAbsoluteTolerance, true))
+                // The inside test is not strict, so a plate whose centroid lies on the envelope
+                // surface (the ground plate, on the base face) belongs to it.
+                if (centroid.HasValue && envelopeBrep.IsPointInside(centroid.Value, doc.ModelAbsoluteTolerance, false))
                 {
                     var plate = new Polygon2D(plateCurve);
                     floorPlates.Add(new FloorPlate(plate, use));
