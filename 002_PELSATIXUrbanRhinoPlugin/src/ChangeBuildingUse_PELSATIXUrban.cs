@@ -86,7 +86,8 @@ public class ChangeBuildingUse_PELSATIXUrban : Command
     {
         while (true)
         {
-            var getResult = go.Get();
+            // Several buildings can be picked in one go; Enter ends the pick.
+            var getResult = go.GetMultiple(1, 100000);
 
             if (getResult == GetResult.Option)
             {

@@ -72,7 +72,7 @@ public class StartUI_PELSATIXUrban : Command
             // Any failure during startup stops both servers so their ports are not left bound for
             // the next attempt.
             StopServers();
-            Eto.Forms.MessageBox.Show(ex.Message, "Failed to start PELSATIX Urban UI", Eto.Forms.MessageBoxType.Information);
+            Eto.Forms.MessageBox.Show(ex.Message, "Failed to start PELSATIX Urban UI", Eto.Forms.MessageBoxType.Error);
             return Result.Failure;
         }
     }

@@ -122,6 +122,8 @@ public class Urban_RhinoPlugin : PlugIn
                 CreateNoWindow = true
             };
 
+            // A process that exited on its own is released before it is replaced.
+            _mcpProcess?.Dispose();
             _mcpProcess = new Process { StartInfo = startInfo };
             _mcpProcess.OutputDataReceived += (_, e) =>
             {
@@ -183,6 +185,7 @@ public class Urban_RhinoPlugin : PlugIn
                 _mcpProcess = null;
             }
         }
+        else _mcpProcess?.Dispose();
 
         // Clean up temp file
         var portFile = Path.Combine(Path.GetTempPath(), "PELSATIX.MCP.port");

@@ -188,8 +188,8 @@ public static class PipelineConfigurations
 
         var rootLayer = doc.Layers[rootLayerIndex];
         // Indices of the root layer and all its descendants; objects on these layers are the ones
-        // the deletion gather step works on.
-        var existingLayerIndices = rootLayer.GetChildren(true)
+        // the deletion gather step works on. Rhino gives null for a layer with no children.
+        var existingLayerIndices = (rootLayer.GetChildren(true) ?? [])
             .Append(rootLayer)
             .Select(x => x.Index)
             .ToList();

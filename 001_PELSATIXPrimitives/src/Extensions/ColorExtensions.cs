@@ -44,9 +44,9 @@ namespace PELSATIX.Primitives.Extensions
             // A ratio of 0.25 keeps 75% of each channel, so red 200 becomes 150; alpha is kept as
             // is.
             ratio = 1 - Math.Clamp(ratio, 0, 1);
-            var red = (int)Math.Clamp(color.R * ratio, 0.001, 254.999);
-            var green = (int)Math.Clamp(color.G * ratio, 0.001, 254.999);
-            var blue = (int)Math.Clamp(color.B * ratio, 0.001, 254.999);
+            var red = (int)Math.Clamp(color.R * ratio, 0.001, 255);
+            var green = (int)Math.Clamp(color.G * ratio, 0.001, 255);
+            var blue = (int)Math.Clamp(color.B * ratio, 0.001, 255);
             return Color.FromArgb(alpha: color.A, red: red, green: green, blue: blue);
         }
 

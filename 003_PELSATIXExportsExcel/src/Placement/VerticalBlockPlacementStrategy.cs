@@ -43,8 +43,9 @@ public sealed class VerticalBlockPlacementStrategy : IExcelBlockPlacementStrateg
 
             // The cast is only reached after the bounds check, so nextRow fits in int here.
             block.SeedCellAddress = new ExcelCellAddress((int)nextRow, startingAddress.Column);
-            // With 3 rows and a gap of 2, a block at row 10 puts the next one at row 15.
-            nextRow += block.RowCount + _rowGap;
+            // With 3 rows and a gap of 2, a block at row 10 puts the next one at row 15. A block with
+            // no rows still holds its seed row.
+            nextRow += Math.Max(block.RowCount, 1) + _rowGap;
         }
     }
 }

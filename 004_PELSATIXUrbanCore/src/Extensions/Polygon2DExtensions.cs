@@ -13,8 +13,9 @@ public static class Polygon2DExtensions
 
     public static IEnumerable<Line> Segments(this Polygon2D polygon)
     {
-        // The last segment joins the final point back to point 0 through the modulo.
-        for (int i = 0; i < polygon.Geometry.PointCount; i++)
+        // The closed curve repeats point 0 as its last point, so the last segment ends there and
+        // no segment starts at the repeated point.
+        for (int i = 0; i < polygon.Geometry.PointCount - 1; i++)
         {
             var current = polygon.Geometry.Point(i);
             int nextIndex = (i + 1) % polygon.Geometry.PointCount;

@@ -57,8 +57,10 @@ public static class Profile2DExtensions
 
         foreach (var x in profile.Holes)
         {
-            // A line running within a hole is rejected.
-            if (x.ContainsOrCoincides(line, tolerance))
+            // A line running within a hole is rejected. The midpoint test lets a line lying along
+            // a hole's edge through, since its endpoints alone would count as inside.
+            if (x.ContainsOrCoincides(line, tolerance)
+                && x.Geometry.Contains(line.PointAt(0.5), Plane.WorldXY, tolerance) == PointContainment.Inside)
                 return false;
 
             var intersections = Intersection.CurveCurve(x.Geometry, nurbs, tolerance, tolerance);

@@ -172,7 +172,7 @@ internal static class TriangleToQuadConverter
     }
 
     /// <summary>
-    /// s0 and s1 follow a's vertex order. Returns true only when exactly two vertices are shared.
+    /// s0 and s1 follow a's cyclic order after uA. Returns true only when exactly two vertices are shared.
     /// </summary>
     private static bool TryGetSharedEdge(MeshFace a, MeshFace b, 
         out int s0, out int s1, out int uA, out int uB)
@@ -200,6 +200,8 @@ internal static class TriangleToQuadConverter
                 uB = v;
             }
         }
+        // With uA in the middle of a, array order gives the shared pair against a's winding.
+        if (uA == a.B) { (s0, s1) = (s1, s0); }
         return shared == 2;
     }
 
@@ -208,10 +210,17 @@ internal static class TriangleToQuadConverter
         var p0 = mesh.Vertices[a]; var p1 = mesh.Vertices[b];
         var p2 = mesh.Vertices[c]; var p3 = mesh.Vertices[d];
         // Shoelace formula for the signed area of a->b->c->d in the XY plane. The quad is rejected
-        // when the absolute area is 1e-10 or less.
+        // when the absolute area is 1e-10 or less, or when any corner does not turn the same way
+        // as the area's sign, as at the reflex corner of a dart.
         var area = 0.5 * ((p0.X * p1.Y - p1.X * p0.Y) + (p1.X * p2.Y - p2.X * p1.Y)
                         + (p2.X * p3.Y - p3.X * p2.Y) + (p3.X * p0.Y - p0.X * p3.Y));
-        return Math.Abs(area) > 1e-10;
+        return Math.Abs(area) > 1e-10
+            && Turn(p3, p0, p1) * area > 0 && Turn(p0, p1, p2) * area > 0
+            && Turn(p1, p2, p3) * area > 0 && Turn(p2, p3, p0) * area > 0;
+
+        // Z of the cross product of edge o->p and edge p->q: the turn at corner p.
+        static double Turn(Point3d o, Point3d p, Point3d q) =>
+            (p.X - o.X) * (q.Y - p.Y) - (p.Y - o.Y) * (q.X - p.X);
     }
 
     private static Mesh BuildResultMesh(

@@ -14,9 +14,9 @@ namespace PELSATIX.Urban.Core.ModelActions
         public static void Save(ProjectMetrics metrics, string filePath)
         {
             var dir = Path.GetDirectoryName(filePath);
-            // GetDirectoryName returns null for a root path; an empty result makes CreateDirectory
-            // throw, so a bare file name fails here.
-            if (dir != null) Directory.CreateDirectory(dir);
+            // GetDirectoryName returns null for a root path and an empty string for a bare file
+            // name; both mean there is no folder to create.
+            if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
             var json = JsonSerializer.Serialize(metrics, _jsonOptions);
             // Overwrites any existing file at filePath.
             File.WriteAllText(filePath, json);

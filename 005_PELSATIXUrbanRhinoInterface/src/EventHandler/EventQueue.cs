@@ -90,9 +90,10 @@ namespace PELSATIX.Urban.RhinoInterface.EventHandler
       foreach (var newId in _replacements.Values.ToHashSet().Intersect(_deletes).ToArray())
       {
         // Drops the replacement whose new id was later deleted, so the batch never points at an
-        // object that no longer exists.
+        // object that no longer exists; the old id, gone with it, is queued as a delete again.
         var lastReplacement = _replacements.First(x => x.Value == newId);
         _replacements.Remove(lastReplacement.Key);
+        _deletes.Add(lastReplacement.Key);
       }
 
 

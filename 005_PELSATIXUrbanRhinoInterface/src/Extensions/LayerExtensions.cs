@@ -16,15 +16,16 @@ namespace PELSATIX.Urban.RhinoInterface.Extensions
     {
       // Passing true collects all descendants, not just direct children, so each must then be
       // tested for having no children.
-      Layer[] leafLayers = layer.GetChildren(true);
+      // Rhino gives null rather than an empty array for a layer with no children.
+      Layer[] leafLayers = layer.GetChildren(true) ?? [];
       // A layer without descendants counts as its own single leaf.
       if(leafLayers.Length == 0) return [layer];
       List<Layer> result = new();
       foreach (var leafLayer in leafLayers)
       {
         var children = leafLayer.GetChildren();
-        // A null child array fails this test, so such a layer is not counted as a leaf.
-        if (children?.Length == 0) result.Add(leafLayer);
+        // A null child array means no children, so such a layer is counted as a leaf.
+        if ((children?.Length ?? 0) == 0) result.Add(leafLayer);
       }
       return result;
     }

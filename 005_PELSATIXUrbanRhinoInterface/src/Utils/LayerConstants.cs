@@ -22,14 +22,14 @@ internal static class LayerConstants
     
     /// <summary>
     /// The width becomes a path segment, e.g. (Bus, 12.5) -&gt; "PELSATIX
-    /// Urban::Transit::Bus::Outline::12.5". It goes through the current culture, while parsing uses
-    /// the invariant culture.
+    /// Urban::Transit::Bus::Outline::12.5". It is written in the invariant culture, which parsing
+    /// uses too.
     /// </summary>
     public static string TransitOutline(TransitType type, double width) =>
-        $"{Transit}::{type}::Outline::{width}";
+        FormattableString.Invariant($"{Transit}::{type}::Outline::{width}");
 
     public static string TransitCenterline(TransitType type, double width) =>
-        $"{Transit}::{type}::Centerline::{width}";
+        FormattableString.Invariant($"{Transit}::{type}::Centerline::{width}");
     
     public static string TransitSurface(TransitType type) =>
         $"{Transit}::{type}::Surface";

@@ -59,5 +59,13 @@ public class MetricsTests
         Assert.Equal(200, Value(root.GetProperty("areaPerUse"), "Retail"), 1e-6);
         Assert.Equal(24000, Value(root.GetProperty("landAreaByUse"), "Public"), 1e-6);
         Assert.Equal(10000, Value(root.GetProperty("zoneMetrics")[0].GetProperty("LandAreaByUse"), "Public"), 1e-6);
+
+        var bare = $"metrics-{Guid.NewGuid():N}.json";
+        try
+        {
+            ProjectMetricsJsonSerializer.Save(Calculate(), bare);
+            Assert.True(File.Exists(bare));
+        }
+        finally { File.Delete(bare); }
     }
 }

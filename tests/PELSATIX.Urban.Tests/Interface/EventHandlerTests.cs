@@ -48,6 +48,22 @@ public sealed class EventHandlerTests : IDisposable
     }
 
     [Fact]
+    public void ReplacedObjectWhoseReplacementIsDeletedBeforeIdleIsStillDeleted()
+    {
+        var queue = new EventQueue();
+        Guid old = Guid.NewGuid(), placeholder = Guid.NewGuid();
+
+        queue.EnqueueAdd(placeholder);
+        queue.EnqueueDelete(old);
+        queue.EnqueueReplace(old, placeholder);
+        queue.EnqueueDelete(placeholder);
+        var batch = queue.Drain();
+
+        Assert.Empty(batch.Replacements);
+        Assert.Contains(old, batch.Deletes);
+    }
+
+    [Fact]
     public void MovedEnvelopeRebuildsTheBuilding()
     {
         var old = _model.Buildings[0];

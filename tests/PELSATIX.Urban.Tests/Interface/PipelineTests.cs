@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json;
 using ClosedXML.Excel;
 using PELSATIX.Urban.Core;
@@ -91,6 +92,24 @@ public class PipelineTests
         Assert.Equal(("North", 140.0 * 140), (loaded.Zones.Single().Name, loaded.Zones[0].Boundary.Area()));
         Assert.Equal(built.ProjectMetrics!.TotalLandArea, loaded.ProjectMetrics!.TotalLandArea, 6);
         Assert.Equal([offGround], doc.Objects.Select(o => o.Id).Intersect(before));
+    }
+
+    [Fact]
+    public void FractionalTransitWidthSurvivesReloadUnderACommaDecimalCulture()
+    {
+        var previous = CultureInfo.CurrentCulture;
+        var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        CultureInfo.CurrentCulture = comma;
+        try
+        {
+            var doc = NewDoc();
+            AddTransit(doc, new UrbanModel(), Draw(doc, Square(0, 100)), width: 12.5);
+            var loaded = new UrbanModel();
+            Pipeline(doc, loaded).WithDocModelLoad(doc).Run();
+            Assert.Equal(12.5, Assert.Single(loaded.Transits).Width);
+        }
+        finally { CultureInfo.CurrentCulture = previous; }
     }
 
     [Fact]

@@ -105,17 +105,18 @@ public sealed class CommandTests : PlugInDocument
     }
 
     [Fact]
-    public void ChangeBuildingUseSetsTheUseOfThePickedEnvelope()
+    public void ChangeBuildingUseSetsTheUseOfThePickedEnvelopes()
     {
         AddBuilding("Count=2");
-        var envelope = Model.Buildings[0].Id;
+        Run(new AddBuilding_PELSATIXUrban(), "Count=2", Id(Square(60, 80)));
+        var envelopes = Model.Buildings.Select(b => b.Id).ToList();
         // Pre-selection is off: a selected envelope must not answer the prompt before the use is chosen.
-        Doc.Objects.Select(envelope, true);
+        Doc.Objects.Select(envelopes[0], true);
 
-        Assert.Equal(Result.Success, Run(new ChangeBuildingUse_PELSATIXUrban(), "Use=Retail", envelope.ToString()));
+        Assert.Equal(Result.Success, Run(new ChangeBuildingUse_PELSATIXUrban(), "Use=Retail", string.Join(" ", envelopes), ""));
 
-        Assert.All(Model.Buildings.Single().FloorPlates, p => Assert.Equal("Retail", p.Use.Name));
-        Assert.Equal(2, OnLayer(Doc, "PELSATIX Urban::Building::FloorPlates::Retail").Count);
+        Assert.All(Model.Buildings.SelectMany(b => b.FloorPlates), p => Assert.Equal("Retail", p.Use.Name));
+        Assert.Equal(4, OnLayer(Doc, "PELSATIX Urban::Building::FloorPlates::Retail").Count);
         Assert.Empty(OnLayer(Doc, "PELSATIX Urban::Building::FloorPlates::Undefined"));
     }
 

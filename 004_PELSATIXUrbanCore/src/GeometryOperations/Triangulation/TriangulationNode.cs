@@ -100,16 +100,18 @@ internal class TriangulationNode
     internal List<TriangulationTrapezoid> GetAllTraps()
     {
         var result = new List<TriangulationTrapezoid>();
-        CollectTraps(result);
+        CollectTraps(result, new HashSet<TriangulationNode>());
         return result;
     }
 
-    private void CollectTraps(List<TriangulationTrapezoid> acc)
+    private void CollectTraps(List<TriangulationTrapezoid> acc, HashSet<TriangulationNode> visited)
     {
+        // A merged trapezoid's node has several parents, so each node is walked only once.
+        if (!visited.Add(this)) return;
         // Inner nodes always have two children, because both split methods set both children.
         if (_nodeType == NodeType.Trapezoid) { acc.Add(Trapezoid); return; }
-        LeftChild.CollectTraps(acc);
-        RightChild.CollectTraps(acc);
+        LeftChild.CollectTraps(acc, visited);
+        RightChild.CollectTraps(acc, visited);
     }
 
     private TriangulationNode SearchAreaContainingVertex(TriangulationVertex vertex)

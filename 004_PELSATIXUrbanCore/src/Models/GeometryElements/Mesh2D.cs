@@ -21,8 +21,8 @@ public class Mesh2D : IGeometryElement<Mesh>
     /// <param name="id">The identifier; a new one is generated when omitted.</param>
     public Mesh2D(Mesh geometry, Guid? id = default)
     {
-        // The mesh is stored without being copied. The check only needs a plane to be fitted; it
-        // does not measure how far vertices lie from that plane, nor whether the plane is XY.
+        // The mesh is stored without being copied. The check needs every vertex within 1e-5 of a
+        // fitted plane; it does not check whether the plane is XY.
         if (!Validate2D(geometry)) throw new ArgumentException("Mesh is not flat");
 
         Geometry = geometry;
@@ -43,9 +43,9 @@ public class Mesh2D : IGeometryElement<Mesh>
         if (vertices.Count == 0) return false;
 
         // Fit plane to all vertices
-        var fitResult = Plane.FitPlaneToPoints(vertices, out var _);
+        var fitResult = Plane.FitPlaneToPoints(vertices, out var _, out double maximumDeviation);
 
-        return fitResult == PlaneFitResult.Success;
+        return fitResult == PlaneFitResult.Success && maximumDeviation <= 1e-5;
     }
 
     public static Mesh2D Create(Profile2D profile)

@@ -63,9 +63,9 @@ namespace PELSATIX.Urban.Core.Models.ShapeSubdividers
 
                 foreach (var region in intersection)
                 {
-                    // Each hole is clipped to the tool for its half, so a hole that crosses the
-                    // cut is split between the fragments.
-                    var profile2d = BuildProfile(region, profile.Holes, tool);
+                    // Each hole is clipped to this region, so a hole that crosses the cut is split
+                    // between the fragments and no region gets another region's hole pieces.
+                    var profile2d = BuildProfile(region, profile.Holes, region);
                     if (profile2d != null)
                         fragments.Add(profile2d);
                 }
@@ -81,10 +81,10 @@ namespace PELSATIX.Urban.Core.Models.ShapeSubdividers
 
         /// <summary>
         /// Constructs a Profile2D from a boolean-intersection region curve.
-        /// Holes are intersected against each half, discarding empty ones.
+        /// Holes are intersected against the region, discarding empty ones.
         /// Returns null if the region is degenerate.
         /// </summary>
-        private Profile2D? BuildProfile(Curve outlineFrag, List<PolyCurve2D> originalHoles, PolyCurve region)
+        private Profile2D? BuildProfile(Curve outlineFrag, List<PolyCurve2D> originalHoles, Curve region)
         {
             var outlineClean = CurveToPolyline(outlineFrag, this.tolerance);
             if (outlineClean.Count < 3) return null;
@@ -92,7 +92,7 @@ namespace PELSATIX.Urban.Core.Models.ShapeSubdividers
             PolylineCurve outlinePl = new PolylineCurve(outlineClean);
             var polyCurveOutline = new PolyCurve2D(outlinePl);
 
-            // Intersect each hole against this half and collect non-empty fragments
+            // Intersect each hole against this region and collect non-empty fragments
             List<PolylineCurve> fragHolesPl = new();
             foreach (var h in originalHoles)
             {

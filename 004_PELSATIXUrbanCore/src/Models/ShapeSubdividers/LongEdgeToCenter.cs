@@ -47,8 +47,8 @@ public class LongEdgeToCenter : IShapeSubdivider
             Span<Profile2D> span = CollectionsMarshal.AsSpan<Profile2D>((List<Profile2D>)profileList);
             int index = 0;
             span[index] = profile;
-            return new DivisionResult((IReadOnlyList<Profile2D>)profileList,
-                (IReadOnlyList<Curve2D>)new List<Curve2D>());
+            return new DivisionResult(profileList,
+                new List<Curve2D>());
         }
 
         // Each wedge is clipped against the outline, so concave outlines give only the parts lying
@@ -77,7 +77,7 @@ public class LongEdgeToCenter : IShapeSubdivider
                 (Func<Rhino.Geometry.Polyline, Profile2D>)(x => new Profile2D(
                     new PolyCurve2D(x.ToPolylineCurve()),
                         new List<PolyCurve2D>())))
-            .ToList<Profile2D>(), (IReadOnlyList<Curve2D>)curve2DList);
+            .ToList<Profile2D>(), curve2DList);
     }
 
     private List<PolylineCurve> ToRegions(
@@ -158,12 +158,12 @@ public class LongEdgeToCenter : IShapeSubdivider
         }
 
         int index1 = ((Rhino.Collections.RhinoList<Point3d>)polyline2).Count - 1;
-        // This drops a closing point that duplicates the start within tolerance, which leaves the
-        // polyline open.
+        // This snaps a closing point that duplicates the start within tolerance onto the start,
+        // so the polyline closes exactly.
         if (index1 > 0 && ((Rhino.Collections.RhinoList<Point3d>)polyline2)[index1]
                 .DistanceTo(((Rhino.Collections.RhinoList<Point3d>)polyline2)[0]) < tolerance)
         {
-            ((Rhino.Collections.RhinoList<Point3d>)polyline2).RemoveAt(index1);
+            ((Rhino.Collections.RhinoList<Point3d>)polyline2)[index1] = ((Rhino.Collections.RhinoList<Point3d>)polyline2)[0];
         }
 
         List<Rhino.Geometry.Polyline> polylineList1 = new List<Rhino.Geometry.Polyline>(1);

@@ -119,8 +119,8 @@ public class Building : IUrbanElement, UrbanGraph.IGraphableAsNode
     /// Initializes a new instance of the <see cref="Building"/> class using the specified envelope and existing
     /// floor plates.
     /// </summary>
-    /// <remarks>The constructor duplicates the provided envelope and creates a copy of the floor plate list.
-    /// The building's footprint is set to the outline of the first floor plate.</remarks>
+    /// <remarks>The constructor duplicates the provided envelope and creates a copy of the floor plate list,
+    /// ordered by elevation. The building's footprint is set to the outline of the lowest floor plate.</remarks>
     /// <param name="envelope">The 3D geometry representing the building's exterior shell. Cannot be null.</param>
     /// <param name="existingPlates">A read-only list of floor plates that define the building's internal structure. Must not be empty.</param>
     /// <exception cref="ArgumentNullException">Thrown when <paramref name="envelope"/> or <paramref name="existingPlates"/> is null.</exception>
@@ -137,13 +137,13 @@ public class Building : IUrbanElement, UrbanGraph.IGraphableAsNode
             geometry: envelope.DuplicateBrep(),
             id: Guid.NewGuid()
         );
-        this.FloorPlates = existingPlates.ToList();
+        this.FloorPlates = existingPlates.OrderBy(x => x.Z()).ToList();
         foreach (var plate in FloorPlates)
         {
             plate.Parent = this;
         }
         this.FloorCount = existingPlates.Count;
-        this.Footprint = existingPlates[0].Outline;
+        this.Footprint = FloorPlates[0].Outline;
         this.NodePoint = GetRepresentativeCenter();
     }
 

@@ -41,8 +41,7 @@ namespace PELSATIX.Urban.Core.Models.UrbanElements
             if (!centerline.TryGetPlane(out var plane))
                 throw new InvalidOperationException("Centerline must be planar.");
 
-            // Offsetting by width on both sides puts the band edges width apart from the
-            // centerline, so the total band is twice width.
+            // OffsetBothWays offsets each side by half the width, so the band is width wide.
             var outlines = centerline.OffsetBothWays(width, plane, tolerance);
 
             return ToProfile2d(outlines);

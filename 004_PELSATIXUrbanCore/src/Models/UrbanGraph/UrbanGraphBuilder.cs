@@ -245,7 +245,7 @@ internal class UrbanGraphBuilder
                     // added as nodes.
                     if (ssi.IsOverlap)
                     {
-                        var mergeNode = new NodeData(ssi.PointB, [sourceObject1, sourceObject2]);
+                        var mergeNode = new NodeData(ssi.PointA2, [sourceObject1, sourceObject2]);
                         nodesData.Add(mergeNode);
                     }
                     
