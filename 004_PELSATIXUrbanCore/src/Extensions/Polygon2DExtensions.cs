@@ -18,7 +18,7 @@ public static class Polygon2DExtensions
         for (int i = 0; i < polygon.Geometry.PointCount - 1; i++)
         {
             var current = polygon.Geometry.Point(i);
-            int nextIndex = (i + 1) % polygon.Geometry.PointCount;
+            int nextIndex = i + 1;
             var next = polygon.Geometry.Point(nextIndex);
             yield return new Line(current, next);
         }
