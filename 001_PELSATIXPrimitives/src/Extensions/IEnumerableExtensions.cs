@@ -67,8 +67,7 @@ namespace PELSATIX.Primitives.Extensions
                 // Removing the drawn index ensures every item is yielded exactly once.
                 indexList.RemoveAt(index);
 
-                var value = itemList[valueIndex];
-                yield return value;
+                yield return itemList[valueIndex];
             }
         }
     }
