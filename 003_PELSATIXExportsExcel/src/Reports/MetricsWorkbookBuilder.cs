@@ -270,7 +270,7 @@ public static class MetricsWorkbookBuilder
 		// The grand-total row comes after every width row plus one subtotal per type, so its row
 		// is known before writing; e.g. two types with 2 and 1 widths starting at row 30 put the
 		// grand total at 30 + 3 + 2 = 35. Shares point at it before it exists.
-		int dataStartRow = composer.NextRow + groups.Sum(group => group.Widths.Count + 1);
+		int grandTotalRow = composer.NextRow + groups.Sum(group => group.Widths.Count + 1);
 		List<int> typeTotalRows = [];
 		foreach (TransitTypeGroup group in groups)
 		{
@@ -286,9 +286,9 @@ public static class MetricsWorkbookBuilder
 					ExcelCell.From(width.Width, _numberStyle),
 					ExcelCell.From(width.Count, _integerStyle),
 					ExcelCell.From(width.RunningLength, _numberStyle),
-					ExcelCell.FormulaA1($"IF(D{dataStartRow}=0,0,D{dataRow}/D{dataStartRow})", _percentageStyle),
+					ExcelCell.FormulaA1($"IF(D{grandTotalRow}=0,0,D{dataRow}/D{grandTotalRow})", _percentageStyle),
 					ExcelCell.From(width.Area, _numberStyle),
-					ExcelCell.FormulaA1($"IF(F{dataStartRow}=0,0,F{dataRow}/F{dataStartRow})", _percentageStyle),
+					ExcelCell.FormulaA1($"IF(F{grandTotalRow}=0,0,F{dataRow}/F{grandTotalRow})", _percentageStyle),
 					ExcelCell.Blank(new ExcelCellStyle(FillColor: width.Color))
 				]);
 			}
@@ -301,9 +301,9 @@ public static class MetricsWorkbookBuilder
 				ExcelCell.Blank(),
 				SumRange("C", groupStartRow, typeTotalRow - 1, _integerStyle),
 				SumRange("D", groupStartRow, typeTotalRow - 1, _numberStyle),
-				ExcelCell.FormulaA1($"IF(D{dataStartRow}=0,0,D{typeTotalRow}/D{dataStartRow})", _percentageStyle),
+				ExcelCell.FormulaA1($"IF(D{grandTotalRow}=0,0,D{typeTotalRow}/D{grandTotalRow})", _percentageStyle),
 				SumRange("F", groupStartRow, typeTotalRow - 1, _numberStyle),
-				ExcelCell.FormulaA1($"IF(F{dataStartRow}=0,0,F{typeTotalRow}/F{dataStartRow})", _percentageStyle),
+				ExcelCell.FormulaA1($"IF(F{grandTotalRow}=0,0,F{typeTotalRow}/F{grandTotalRow})", _percentageStyle),
 				ExcelCell.Blank()
 			], _subtotalStyle);
 		}
@@ -314,9 +314,9 @@ public static class MetricsWorkbookBuilder
 			ExcelCell.Blank(),
 			SumCells("C", typeTotalRows, _integerStyle),
 			SumCells("D", typeTotalRows, _numberStyle),
-			ExcelCell.FormulaA1($"IF(D{dataStartRow}=0,0,1)", _percentageStyle),
+			ExcelCell.FormulaA1($"IF(D{grandTotalRow}=0,0,1)", _percentageStyle),
 			SumCells("F", typeTotalRows, _numberStyle),
-			ExcelCell.FormulaA1($"IF(F{dataStartRow}=0,0,1)", _percentageStyle),
+			ExcelCell.FormulaA1($"IF(F{grandTotalRow}=0,0,1)", _percentageStyle),
 			ExcelCell.Blank()
 		], _totalStyle);
 	}
