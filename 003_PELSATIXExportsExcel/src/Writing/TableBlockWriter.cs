@@ -22,7 +22,7 @@ internal sealed class TableBlockWriter : IExcelBlockWriter
                 nameof(block));
         }
 
-        ExcelCellAddress addressA1 = table.SeedCellAddress
+        ExcelCellAddress seedAddress = table.SeedCellAddress
             ?? throw new InvalidOperationException("The block must be placed before it can be written.");
 
         for (int row = 0; row < table.RowCount; row++)
@@ -40,7 +40,7 @@ internal sealed class TableBlockWriter : IExcelBlockWriter
 
                 // Cell coordinates are the seed's row and column plus the zero-based table
                 // offsets; a seed at row 3, column 2 puts cell [1,4] at row 4, column 6.
-                IXLCell target = worksheet.Cell(addressA1.Row + row, addressA1.Column + column);
+                IXLCell target = worksheet.Cell(seedAddress.Row + row, seedAddress.Column + column);
                 WriteContent(target, cell.Content);
                 ApplyStyle(target, cell.Style);
             }
