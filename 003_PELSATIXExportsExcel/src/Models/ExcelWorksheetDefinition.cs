@@ -4,7 +4,7 @@ using PELSATIX.Exports.Excel.Placement;
 namespace PELSATIX.Exports.Excel.Models
 {
     /// <summary>
-    /// Represents a rectangle of cell data in a worksheet.
+    /// Represents a worksheet to be written out: its name, blocks and options.
     /// </summary>
     /// <param name="Name"> The name of the worksheet. </param>
     /// <param name="Blocks"> The <see cref="IExcelBlock"/>s to be placed into the worksheet. </param>
