@@ -183,7 +183,7 @@ public static class PipelineConfigurations
     {
         var model = pipeline.UrbanModel;
 
-        var rootLayerIndex = doc.Layers.FindByFullPath(PELSATIX.Urban.RhinoInterface.Utils.LayerConstants.Root, -1);
+        var rootLayerIndex = doc.Layers.FindByFullPath(Utils.LayerConstants.Root, -1);
         if (rootLayerIndex == -1) return pipeline;
 
         var rootLayer = doc.Layers[rootLayerIndex];
@@ -212,7 +212,7 @@ public static class PipelineConfigurations
             .WithUrbanElementStep(new AddBuildingStep(_loggerFactory: pipeline.LoggerFactory))
             .WithUrbanElementStep(new AddZoneStep(pipeline.LoggerFactory))
             .WithUrbanElementStep(new AddParcelBoundaryStep(pipeline.LoggerFactory))
-            .WithUrbanElementStep(new PELSATIX.Urban.Core.ModelActions.TransitSurfaceUnioner(loggerFactory: pipeline.LoggerFactory))
+            .WithUrbanElementStep(new TransitSurfaceUnioner(loggerFactory: pipeline.LoggerFactory))
             .WithUrbanElementStep(new RecalculateParcelsStep(pipeline.LoggerFactory))
             .WithFullModelOutput()
             .WithMetricsCalculation();

@@ -22,16 +22,16 @@ namespace PELSATIX.Urban.RhinoInterface;
 public class RhinoUrbanModelPipeline
 {
     private Rhino.RhinoDoc _rhinoDoc;
-    private PELSATIX.Urban.Core.UrbanModel _urbanModel;
+    private UrbanModel _urbanModel;
     private readonly ILogger _logger;
 
     private readonly List<IRhinoDataGatherStep> _dataGatherSteps;
     private readonly List<IUrbanModelStep> _steps;
-    private readonly List<Action<PELSATIX.Urban.Core.UrbanModel>> _postActions;
+    private readonly List<Action<UrbanModel>> _postActions;
     private readonly List<IUrbanModelRhinoOutputter> _outputters;
     private RhinoUrbanEventHandler? _eventHandler = null;
     
-    internal PELSATIX.Urban.Core.UrbanModel UrbanModel => _urbanModel;
+    internal UrbanModel UrbanModel => _urbanModel;
     /// <summary>
     /// Falls back to a no-op factory, so steps built from this never receive null.
     /// </summary>
@@ -39,7 +39,7 @@ public class RhinoUrbanModelPipeline
     
     private ILoggerFactory? _loggerFactory;
 
-    public RhinoUrbanModelPipeline(Rhino.RhinoDoc _rhinoDoc, PELSATIX.Urban.Core.UrbanModel _urbanModel, ILoggerFactory? _loggerFactory = null)
+    public RhinoUrbanModelPipeline(Rhino.RhinoDoc _rhinoDoc, UrbanModel _urbanModel, ILoggerFactory? _loggerFactory = null)
     {
         this._rhinoDoc = _rhinoDoc;
         this._urbanModel = _urbanModel;
@@ -48,7 +48,7 @@ public class RhinoUrbanModelPipeline
             .CreateLogger<RhinoUrbanModelPipeline>();
         _dataGatherSteps = new List<IRhinoDataGatherStep>();
         _steps = new List<IUrbanModelStep>();
-        _postActions = new List<Action<PELSATIX.Urban.Core.UrbanModel>>();
+        _postActions = new List<Action<UrbanModel>>();
         _outputters = new List<IUrbanModelRhinoOutputter>();
     }
 
@@ -98,7 +98,7 @@ public class RhinoUrbanModelPipeline
         return this;
     }
 
-    public RhinoUrbanModelPipeline WithUrbanModelPostAction(Action<PELSATIX.Urban.Core.UrbanModel> action)
+    public RhinoUrbanModelPipeline WithUrbanModelPostAction(Action<UrbanModel> action)
     {
         _postActions.Add(action);
         return this;

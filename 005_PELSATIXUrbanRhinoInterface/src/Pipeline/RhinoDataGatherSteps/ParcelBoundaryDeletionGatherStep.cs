@@ -8,8 +8,8 @@ namespace PELSATIX.Urban.RhinoInterface.Pipeline.RhinoDataGatherSteps
     /// </summary>
     public class ParcelBoundaryDeletionGatherStep : IRhinoDataGatherStep
     {
-        private List<System.Guid> boundaryIds;
-        public ParcelBoundaryDeletionGatherStep(List<System.Guid> boundaryIds)
+        private List<Guid> boundaryIds;
+        public ParcelBoundaryDeletionGatherStep(List<Guid> boundaryIds)
         {
             this.boundaryIds = boundaryIds;
         }

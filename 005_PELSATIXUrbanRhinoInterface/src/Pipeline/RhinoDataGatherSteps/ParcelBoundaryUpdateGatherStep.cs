@@ -12,13 +12,13 @@ namespace PELSATIX.Urban.RhinoInterface.Pipeline.RhinoDataGatherSteps
     /// </summary>
     public class ParcelBoundaryUpdateGatherStep : IRhinoDataGatherStep
     {
-        private System.Guid oldBoundaryId;
-        private System.Guid replacementRhinoObjectId;
+        private Guid oldBoundaryId;
+        private Guid replacementRhinoObjectId;
         private Curve newBoundary;
 
         public ParcelBoundaryUpdateGatherStep(
-            System.Guid oldBoundaryId,
-            System.Guid replacementRhinoObjectId,
+            Guid oldBoundaryId,
+            Guid replacementRhinoObjectId,
             Curve newBoundary)
         {
             this.oldBoundaryId = oldBoundaryId;

@@ -50,8 +50,8 @@ namespace PELSATIX.Urban.RhinoInterface.Pipeline.RhinoDataGatherSteps
             // Only Brep and Extrusion objects are considered; other selected types are dropped
             // without counting as rejected.
             List<RhinoObject> candidateObjects = selectedObjects
-                .Where(static obj => obj.ObjectType == Rhino.DocObjects.ObjectType.Brep ||
-                                     obj.ObjectType == Rhino.DocObjects.ObjectType.Extrusion)
+                .Where(static obj => obj.ObjectType == ObjectType.Brep ||
+                                     obj.ObjectType == ObjectType.Extrusion)
                 .ToList();
 
             if (candidateObjects.Count == 0)

@@ -45,7 +45,7 @@ namespace PELSATIX.Urban.RhinoInterface.Pipeline.RhinoDataGatherSteps
             // Only curve objects are considered; other selected types are ignored without counting
             // as rejected.
             List<RhinoObject> candidateObjects = selectedObjects
-                .Where(static obj => obj.ObjectType == Rhino.DocObjects.ObjectType.Curve)
+                .Where(static obj => obj.ObjectType == ObjectType.Curve)
                 .ToList();
 
             if (candidateObjects.Count == 0)

@@ -39,7 +39,7 @@ namespace PELSATIX.Urban.RhinoInterface.Pipeline.RhinoDataGatherSteps
         public List<IModelEditData> Run(RhinoDoc doc)
         {
             List<RhinoObject> candidateObjects = selectedObjects
-                .Where(static obj => obj.ObjectType == Rhino.DocObjects.ObjectType.Curve)
+                .Where(static obj => obj.ObjectType == ObjectType.Curve)
                 .ToList();
 
             if (candidateObjects.Count == 0)

@@ -43,7 +43,7 @@ namespace PELSATIX.Urban.RhinoInterface.Pipeline.RhinoDataGatherSteps
         public List<IModelEditData> Run(RhinoDoc doc)
         {
             List<RhinoObject> candidateObjects = selectedObjects
-                .Where(static obj => obj.ObjectType == Rhino.DocObjects.ObjectType.Curve)
+                .Where(static obj => obj.ObjectType == ObjectType.Curve)
                 .DistinctBy(static obj => obj.Id)
                 .ToList();
 
@@ -53,7 +53,7 @@ namespace PELSATIX.Urban.RhinoInterface.Pipeline.RhinoDataGatherSteps
             }
 
             List<IModelEditData> gatheredData = new List<IModelEditData>();
-            List<System.Guid> singletonRhinoObjectIds = new List<System.Guid>();
+            List<Guid> singletonRhinoObjectIds = new List<Guid>();
             int rejectedCount = 0;
 
             foreach (RhinoObject candidateObject in candidateObjects)

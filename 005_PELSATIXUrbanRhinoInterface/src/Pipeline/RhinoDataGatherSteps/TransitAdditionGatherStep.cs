@@ -9,9 +9,9 @@ namespace PELSATIX.Urban.RhinoInterface.Pipeline.RhinoDataGatherSteps
     public class TransitAdditionGatherStep : IRhinoDataGatherStep
     {
         private List<TransitData> transitData;
-        private List<System.Guid> centerlinesToRemove;
+        private List<Guid> centerlinesToRemove;
 
-        public TransitAdditionGatherStep(List<TransitData> transitData, List<System.Guid> centerlinesToRemove)
+        public TransitAdditionGatherStep(List<TransitData> transitData, List<Guid> centerlinesToRemove)
         {
             this.transitData = transitData;
             this.centerlinesToRemove = centerlinesToRemove;

@@ -8,9 +8,9 @@ namespace PELSATIX.Urban.RhinoInterface.Pipeline.RhinoDataGatherSteps
     /// </summary>
     public class TransitDeletionGatherStep : IRhinoDataGatherStep
     {
-        private List<System.Guid> centerlineIds;
+        private List<Guid> centerlineIds;
 
-        public TransitDeletionGatherStep(List<System.Guid> centerlineIds)
+        public TransitDeletionGatherStep(List<Guid> centerlineIds)
         {
             this.centerlineIds = centerlineIds;
         }

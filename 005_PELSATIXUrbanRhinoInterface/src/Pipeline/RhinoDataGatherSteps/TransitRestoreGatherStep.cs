@@ -10,10 +10,10 @@ namespace PELSATIX.Urban.RhinoInterface.Pipeline.RhinoDataGatherSteps
     /// </summary>
     public class TransitRestoreGatherStep : IRhinoDataGatherStep
     {
-        private System.Guid centerlineId;
-        private System.Guid rejectedRhinoObjectId;
+        private Guid centerlineId;
+        private Guid rejectedRhinoObjectId;
 
-        public TransitRestoreGatherStep(System.Guid centerlineId, System.Guid rejectedRhinoObjectId)
+        public TransitRestoreGatherStep(Guid centerlineId, Guid rejectedRhinoObjectId)
         {
             this.centerlineId = centerlineId;
             this.rejectedRhinoObjectId = rejectedRhinoObjectId;
