@@ -223,7 +223,7 @@ public class RhinoUrbanModelPipeline
     {
         var elementsToOutput = _urbanModel
             .GetUrbanElements()
-            .Where(elem => elem.GetGeometryIds().Any(elemtnId => addedIds.Contains(elemtnId)))
+            .Where(elem => elem.GetGeometryIds().Any(geometryId => addedIds.Contains(geometryId)))
             .ToList();
         return elementsToOutput;
     }

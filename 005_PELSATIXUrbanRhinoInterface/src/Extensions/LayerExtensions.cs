@@ -17,15 +17,15 @@ namespace PELSATIX.Urban.RhinoInterface.Extensions
       // Passing true collects all descendants, not just direct children, so each must then be
       // tested for having no children.
       // Rhino gives null rather than an empty array for a layer with no children.
-      Layer[] leafLayers = layer.GetChildren(true) ?? [];
+      Layer[] descendants = layer.GetChildren(true) ?? [];
       // A layer without descendants counts as its own single leaf.
-      if(leafLayers.Length == 0) return [layer];
+      if(descendants.Length == 0) return [layer];
       List<Layer> result = new();
-      foreach (var leafLayer in leafLayers)
+      foreach (var descendant in descendants)
       {
-        var children = leafLayer.GetChildren();
+        var children = descendant.GetChildren();
         // A null child array means no children, so such a layer is counted as a leaf.
-        if ((children?.Length ?? 0) == 0) result.Add(leafLayer);
+        if ((children?.Length ?? 0) == 0) result.Add(descendant);
       }
       return result;
     }

@@ -46,7 +46,7 @@ namespace PELSATIX.Urban.RhinoInterface.Extensions
 
       // Holds the indices of layers that still carry objects; only leaves outside this set are
       // deleted.
-      var emptyLayers = doc.Objects.Select(x => x.Attributes.LayerIndex).Distinct();
+      var usedLayerIndices = doc.Objects.Select(x => x.Attributes.LayerIndex).Distinct();
       var current = layers[root].GetLeafChildren();
       // Works upward level by level: after leaves are deleted, their parents are tested next,
       // until no layer gets deleted.
@@ -55,7 +55,7 @@ namespace PELSATIX.Urban.RhinoInterface.Extensions
         var parents = new List<Layer>();
         foreach (var layer in current)
         {
-          if (!emptyLayers.Contains(layer.Index))
+          if (!usedLayerIndices.Contains(layer.Index))
           {
             var parent = layer.ParentLayer(false);
             if (layers.Delete(layer, true))

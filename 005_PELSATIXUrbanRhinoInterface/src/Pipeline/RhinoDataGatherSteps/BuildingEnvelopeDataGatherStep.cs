@@ -31,10 +31,10 @@ public class BuildingEnvelopeDataGatherStep : IRhinoDataGatherStep
     /// </summary>
     public List<IModelEditData> Run(RhinoDoc doc)
     {
-        var res = new BuildingEnvelopeCreationDataResolver(_urbanModel);
+        var resolver = new BuildingEnvelopeCreationDataResolver(_urbanModel);
         // The resolved edits come first and the source object deletions are appended after them,
         // so every model edit precedes the cleanup of the Rhino objects it was drawn from.
-        var editData = res.Resolve(_envelopeData);
+        var editData = resolver.Resolve(_envelopeData);
 
         // Every source id is queued for deletion, whether or not its envelope matched an existing
         // building.

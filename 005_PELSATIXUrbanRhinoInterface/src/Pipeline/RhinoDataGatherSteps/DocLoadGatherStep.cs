@@ -109,10 +109,10 @@ public class DocLoadGatherStep : IRhinoDataGatherStep
             // reports that same value.
             if (!curve.TryNormalizeTransitCenterline(out var normalized, 1e-5))
             {
-                var bbox3 = curve.GetBoundingBox(true);
+                var bbox = curve.GetBoundingBox(true);
                 _logger.LogWarning(
                     "Skipped managed transit centerline {ObjectId} during document load: Z range [{MinZ}, {MaxZ}] must lie at 0 within tolerance {Tolerance}",
-                    objectId, bbox3.Min.Z, bbox3.Max.Z, 1e-5);
+                    objectId, bbox.Min.Z, bbox.Max.Z, 1e-5);
                 result.Add(new RhinoObjectPreservationData(objectId));
                 continue;
             }

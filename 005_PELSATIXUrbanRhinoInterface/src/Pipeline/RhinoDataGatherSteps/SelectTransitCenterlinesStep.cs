@@ -53,7 +53,7 @@ namespace PELSATIX.Urban.RhinoInterface.Pipeline.RhinoDataGatherSteps
             }
 
             List<IModelEditData> gatheredData = new List<IModelEditData>();
-            List<Guid> singletonRhinoObjectIds = new List<Guid>();
+            List<Guid> acceptedCenterlineIds = new List<Guid>();
             int rejectedCount = 0;
 
             foreach (RhinoObject candidateObject in candidateObjects)
@@ -96,15 +96,15 @@ namespace PELSATIX.Urban.RhinoInterface.Pipeline.RhinoDataGatherSteps
                 gatheredData.Add(new RhinoObjectDeletionData(candidateObject.Id));
                 // Only accepted centerlines are collected, so rejected curves stay in the document
                 // and in the model.
-                singletonRhinoObjectIds.Add(candidateObject.Id);
+                acceptedCenterlineIds.Add(candidateObject.Id);
             }
 
             // A single transit deletion edit for all accepted ids is appended after every
             // addition, and only when at least one was accepted.
-            if (singletonRhinoObjectIds.Count > 0)
+            if (acceptedCenterlineIds.Count > 0)
             {
                 gatheredData.Add(new TransitDeletionData(
-                    singletonRhinoObjectIds.Distinct().ToList()));
+                    acceptedCenterlineIds.Distinct().ToList()));
             }
 
             // Counts transit additions only; deletion entries are excluded from the count.
