@@ -221,11 +221,10 @@ public class RhinoUrbanModelPipeline
     /// </summary>
     private List<PELSATIX.Urban.Core.Models.UrbanElements.IUrbanElement> FilterElementsToAdd(List<Guid> addedIds)
     {
-        var elementsToOutput = _urbanModel
+        return _urbanModel
             .GetUrbanElements()
             .Where(elem => elem.GetGeometryIds().Any(geometryId => addedIds.Contains(geometryId)))
             .ToList();
-        return elementsToOutput;
     }
 
     private void DeleteRhinoObjects(List<Guid> idsToDelete)

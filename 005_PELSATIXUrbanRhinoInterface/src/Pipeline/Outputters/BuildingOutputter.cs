@@ -31,16 +31,14 @@ namespace PELSATIX.Urban.RhinoInterface.Pipeline.Outputters
 			{
 				// The returned object ID is written back onto the model element, so later edits
 				// can match document objects to model elements.
-				var guid = doc.Objects.AddBrep(building.Envelope.Geometry, envelopeAttributes);
-				building.Envelope.Id = guid;
+				building.Envelope.Id = doc.Objects.AddBrep(building.Envelope.Geometry, envelopeAttributes);
 
 				foreach (var fp in building.FloorPlates)
 				{
 					// Each floor plate goes on a layer chosen by its use, so the layer colour is
 					// reset to that use's colour for every plate.
 					var fpAttributes = RhinoOutputHelper.MakeLayerDrivenAttributes(doc, LayerConstants.BuildingFloorPlate(fp.Use), fp.Use.Color);
-					var guid2 = doc.Objects.AddCurve(fp.Outline.Geometry, fpAttributes);
-					fp.Outline.Id = guid2;
+					fp.Outline.Id = doc.Objects.AddCurve(fp.Outline.Geometry, fpAttributes);
 				}
 			}
 			_logger.LogInformation("Output {Count} buildings to Rhino", buildings.Count);

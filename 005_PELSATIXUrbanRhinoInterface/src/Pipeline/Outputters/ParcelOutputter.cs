@@ -51,14 +51,12 @@ namespace PELSATIX.Urban.RhinoInterface.Pipeline.Outputters
 		internal static ObjectAttributes MakeLayerDrivenAttributes(RhinoDoc doc, string layerPath, Color layerColor)
 		{
 
-			var layerMaster = doc.Layers.EnsureLayerExists(layerPath);
-
-			var layer = doc.Layers[layerMaster.Index];
+			var layer = doc.Layers.EnsureLayerExists(layerPath);
 			layer.Color = layerColor;
 
 			return new ObjectAttributes()
 			{
-				LayerIndex = layerMaster.Index,
+				LayerIndex = layer.Index,
 			};
 		}
 
