@@ -118,8 +118,8 @@ public class DocLoadGatherStep : IRhinoDataGatherStep
             }
 
             var curve2d = new Curve2D(normalized, objectId);
-            // Item2 and Item1 are passed in swapped order to match the TransitData parameters.
-            result.Add(new TransitData(curve2d, parsed.Value.Item2, parsed.Value.Item1));
+            // Width and type are passed in swapped order to match the TransitData parameters.
+            result.Add(new TransitData(curve2d, parsed.Value.width, parsed.Value.type));
         }
     }
 
