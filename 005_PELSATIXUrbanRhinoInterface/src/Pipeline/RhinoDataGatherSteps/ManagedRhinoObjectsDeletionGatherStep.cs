@@ -29,7 +29,7 @@ public class ManagedRhinoObjectsDeletionGatherStep : IRhinoDataGatherStep
     {
         // The match is on the exact layer index, not on the layer path.
         return doc.Objects
-            .Where((RhinoObject x) => _layerIndices.Contains(x.Attributes.LayerIndex))
+            .Where(x => _layerIndices.Contains(x.Attributes.LayerIndex))
             .Select(x => new RhinoObjectDeletionData(x.Id))
             .Cast<IModelEditData>()
             .ToList();
