@@ -44,24 +44,24 @@ namespace PELSATIX.Urban.RhinoInterface.EventHandler
     /// <summary>
     /// Records a geometry add event.
     /// </summary>
-    public void EnqueueAdd(Guid obj) => _adds.Add(obj);
+    public void EnqueueAdd(Guid id) => _adds.Add(id);
 
     /// <summary>
     /// Records a geometry delete event.
     /// </summary>
-    public void EnqueueDelete(Guid obj) => _deletes.Add(obj);
+    public void EnqueueDelete(Guid id) => _deletes.Add(id);
 
     /// <summary>
     /// Records a geometry replacement (add-delete pair) event.
     /// Automatically removes the new ID from adds/deletes sets to prevent double-counting.
     /// </summary>
-    public void EnqueueReplace(Guid oldObject, Guid newObject)
+    public void EnqueueReplace(Guid oldId, Guid newId)
     {
       // A second replacement of the same old id overwrites the earlier target, so only the latest
       // new id is kept.
-      _replacements[oldObject] = newObject;
-      _adds.Remove(newObject);
-      _deletes.Remove(newObject);
+      _replacements[oldId] = newId;
+      _adds.Remove(newId);
+      _deletes.Remove(newId);
     }
 
     /// <summary>
