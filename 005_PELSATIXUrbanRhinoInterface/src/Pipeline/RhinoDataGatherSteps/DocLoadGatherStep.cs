@@ -86,7 +86,7 @@ public class DocLoadGatherStep : IRhinoDataGatherStep
 
     /// <summary>
     /// Gathers transit centerline curves into edit data, parsing the transit type and
-    /// catchment length from the layer path.
+    /// width from the layer path.
     /// </summary>
     private void GatherTransits(RhinoDoc doc, List<IModelEditData> result)
     {
