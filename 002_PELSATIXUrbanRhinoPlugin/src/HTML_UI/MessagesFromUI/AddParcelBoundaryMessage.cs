@@ -22,14 +22,14 @@ public class AddParcelBoundaryMessage : IMessageFromUI<ModelStateMessage>
         var doc = Rhino.RhinoDoc.ActiveDoc
             ?? throw new Exception("No active Rhino document.");
 
-        var selectedConduits = doc.Objects
+        var selectedCurves = doc.Objects
             .GetSelectedObjects(false, false)
             .Where(obj => obj.ObjectType == ObjectType.Curve)
             .ToList();
 
         // Hidden and locked objects are excluded by the selection query above, so only visible
         // selectable curves count here.
-        if (selectedConduits.Count == 0)
+        if (selectedCurves.Count == 0)
             throw new Exception("Select one or more parcel boundary curves first.");
 
         using var loggerFactory = new LoggerFactory().AddRhinoLog();
@@ -37,7 +37,7 @@ public class AddParcelBoundaryMessage : IMessageFromUI<ModelStateMessage>
         // Order matters: elements are added before output is written and metrics are recalculated
         // on the updated model.
         var pipeline = new RhinoUrbanModelPipeline(doc, UrbanModel.Instance, loggerFactory)
-            .WithDataGatherStep(new SelectParcelBoundariesStep(selectedConduits, loggerFactory))
+            .WithDataGatherStep(new SelectParcelBoundariesStep(selectedCurves, loggerFactory))
             .WithParcelBoundaryAdditionSteps()
             .WithFullModelOutput()
             .WithMetricsCalculation(false, doc.ModelAbsoluteTolerance);

@@ -20,22 +20,22 @@ public class AddZoneMessage : IMessageFromUI<ModelStateMessage>
         var doc = Rhino.RhinoDoc.ActiveDoc
             ?? throw new Exception("No active Rhino document.");
 
-        var selectedConduits = doc.Objects
+        var selectedCurves = doc.Objects
             .GetSelectedObjects(false, false)
             .Where(obj => obj.ObjectType == ObjectType.Curve)
             .ToList();
 
         // Zone creation needs exactly one boundary curve; zero and several selections are rejected
         // with separate messages.
-        if (selectedConduits.Count == 0)
+        if (selectedCurves.Count == 0)
             throw new Exception("Select one zone boundary curve first.");
 
-        if (selectedConduits.Count > 1)
+        if (selectedCurves.Count > 1)
             throw new Exception("Select exactly one zone boundary curve first.");
 
         using var loggerFactory = new LoggerFactory().AddRhinoLog();
         // The zone name is passed through as sent, so an empty Name reaches the step unchanged.
-        var zoneStep = new SelectZoneBoundaryStep(selectedConduits, this.Name, loggerFactory);
+        var zoneStep = new SelectZoneBoundaryStep(selectedCurves, this.Name, loggerFactory);
         // The gather step runs first, then zone addition, full output and metrics, in that order.
         var pipeline = new RhinoUrbanModelPipeline(doc, UrbanModel.Instance, loggerFactory)
             .WithDataGatherStep(zoneStep)
