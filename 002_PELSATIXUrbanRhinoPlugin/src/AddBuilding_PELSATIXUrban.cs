@@ -65,14 +65,14 @@ public class AddBuilding_PELSATIXUrban : Command
 
         // The referenced object can be gone by the time selection ends, so a null here ends the
         // command with Failure rather than passing null into the pipeline.
-        var footprintObservable = go.Object(0).Object();
-        if (footprintObservable == null)
+        var footprintObject = go.Object(0).Object();
+        if (footprintObject == null)
         {
             RhinoApp.WriteLine("Selected object is no longer valid.");
             return Result.Failure;
         }
 
-        var selectedObjects = new[] { footprintObservable };
+        var selectedObjects = new[] { footprintObject };
         using var loggerFactory = new LoggerFactory().AddRhinoLog();
 
         var step = new SelectBuildingFootprintStep(selectedObjects, height, count, selectedUse, loggerFactory);

@@ -36,8 +36,8 @@ public class AddZone_PELSATIXUrban : Command
         if (go.Get() != GetResult.Object)
             return Result.Cancel;
 
-        var boundaryObservable = go.Object(0).Object();
-        if (boundaryObservable == null)
+        var boundaryObject = go.Object(0).Object();
+        if (boundaryObject == null)
         {
             RhinoApp.WriteLine("Selected object is no longer valid.");
             return Result.Failure;
@@ -64,7 +64,7 @@ public class AddZone_PELSATIXUrban : Command
             return Result.Failure;
         }
 
-        var selectedObjects = new[] { boundaryObservable };
+        var selectedObjects = new[] { boundaryObject };
         using var loggerFactory = new LoggerFactory().AddRhinoLog();
 
         var step = new SelectZoneBoundaryStep(selectedObjects, zoneName, loggerFactory);
