@@ -39,7 +39,7 @@ public class AddTransit_PELSATIXUrban : Command
         var widthOption = new OptionDouble(7.0, 0.001, double.MaxValue);
         go.AddOptionDouble("Width", ref widthOption);
 
-        var transitTypeList = go.AddOptionEnumList<TransitType>("Type", TransitType.LightRail);
+        var transitTypeListIndex = go.AddOptionEnumList<TransitType>("Type", TransitType.LightRail);
         var selectedType = TransitType.LightRail;
 
         while (true)
@@ -49,7 +49,7 @@ public class AddTransit_PELSATIXUrban : Command
 
             if (getResult == GetResult.Option)
             {
-                if (go.Option().Index == transitTypeList)
+                if (go.Option().Index == transitTypeListIndex)
                     selectedType = (TransitType)go.Option().CurrentListOptionIndex;
                 continue;
             }

@@ -22,8 +22,8 @@ public class ModelStateMessage : IMessageToUI
         {
             string name = u.Name!;
             string color = $"{u.Color.R},{u.Color.G},{u.Color.B}";
-            string hostId = u.Id.ToString();
-            return new LanduseInfo(name, color, hostId);
+            string id = u.Id.ToString();
+            return new LanduseInfo(name, color, id);
         }).ToList();
         
         StudyAreaDataForUI = BuildStudyData(urbanModel);
