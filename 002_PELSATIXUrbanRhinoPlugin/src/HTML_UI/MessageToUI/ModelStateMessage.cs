@@ -115,18 +115,16 @@ public class ModelStateMessage : IMessageToUI
         {
             var (use, area) = b;
             string label = use.Name!;
-            double value = area;
             string color = $"{use.Color.R},{use.Color.G},{use.Color.B}";
-            return new ChartDataPoint(label, value, color);
+            return new ChartDataPoint(label, area, color);
         }).ToList();
 
         var landUseBuilt = zone.BuiltAreaByUse.Select(b =>
         {
             var (use, area) = b;
             string label = use.Name!;
-            double value = area;
             string color = $"{use.Color.R},{use.Color.G},{use.Color.B}";
-            return new ChartDataPoint(label, value, color);
+            return new ChartDataPoint(label, area, color);
         }).ToList();
 
         // -------------------------
