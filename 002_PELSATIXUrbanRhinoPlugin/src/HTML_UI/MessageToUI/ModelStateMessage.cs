@@ -82,7 +82,7 @@ public class ModelStateMessage : IMessageToUI
     private StudyAreaDataForUI ZoneToStudyData(ZoneMetrics zone)
     {
         // -------------------------
-        // 1. Transit stacked data
+        // Transit stacked data
         // -------------------------
         var transitGroups = zone.TransitMetrics
             .GroupBy(t => (t.Type, t.Width))
@@ -109,7 +109,7 @@ public class ModelStateMessage : IMessageToUI
             ColorString(t.Type, t.Width, _colorMap))).ToList();
 
         // -------------------------
-        // 3. Land use pie charts
+        // Land use pie charts
         // -------------------------
         var landUseLand = zone.LandAreaByUse.Select(b =>
         {
@@ -128,7 +128,7 @@ public class ModelStateMessage : IMessageToUI
         }).ToList();
 
         // -------------------------
-        // 4. Build StudyAreaDataForUI
+        // Build StudyAreaDataForUI
         // -------------------------
         return new StudyAreaDataForUI(
             StudyName: zone.ZoneName,
