@@ -79,7 +79,7 @@ public class AddTransit_PELSATIXUrban : Command
 
             // The count is taken from the model size before and after the run; Max keeps it from
             // showing a negative number if the pipeline removed corridors.
-            var transitsAdded = System.Math.Max(0, UrbanModel.Instance.Transits.Count - transitsBefore);
+            var transitsAdded = Math.Max(0, UrbanModel.Instance.Transits.Count - transitsBefore);
             RhinoApp.WriteLine($"Added {transitsAdded} transit corridor(s), width={widthValue}, type={selectedType}.");
             return Result.Success;
         }

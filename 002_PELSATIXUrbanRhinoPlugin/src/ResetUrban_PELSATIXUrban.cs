@@ -41,7 +41,7 @@ public class ResetUrban_PELSATIXUrban : Command
         if (!gs.StringResult().Equals("yes", StringComparison.OrdinalIgnoreCase))
         {
             RhinoApp.WriteLine("Reset cancelled.");
-            return Rhino.Commands.Result.Cancel;
+            return Result.Cancel;
         }
 
         using var loggerFactory = new LoggerFactory().AddRhinoLog();

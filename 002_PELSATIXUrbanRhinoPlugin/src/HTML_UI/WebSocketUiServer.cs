@@ -22,7 +22,7 @@ public static class WebSocketUiServer
 	/// well-formed message.
 	/// </summary>
 	private static string _latestSelectionMessageJson = JsonSerializer.Serialize(
-		MessageToUI.SelectionMetricsMessage.Empty,
+		SelectionMetricsMessage.Empty,
 		JsonOptions
 	);
 	private static readonly object _modelStateMessageLock = new();

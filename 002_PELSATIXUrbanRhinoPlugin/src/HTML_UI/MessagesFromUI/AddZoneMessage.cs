@@ -35,7 +35,7 @@ public class AddZoneMessage : IMessageFromUI<ModelStateMessage>
 
         using var loggerFactory = new LoggerFactory().AddRhinoLog();
         // The zone name is passed through as sent, so an empty Name reaches the step unchanged.
-        var zoneStep = new SelectZoneBoundaryStep(selectedCurves, this.Name, loggerFactory);
+        var zoneStep = new SelectZoneBoundaryStep(selectedCurves, Name, loggerFactory);
         // The gather step runs first, then zone addition, full output and metrics, in that order.
         var pipeline = new RhinoUrbanModelPipeline(doc, UrbanModel.Instance, loggerFactory)
             .WithDataGatherStep(zoneStep)

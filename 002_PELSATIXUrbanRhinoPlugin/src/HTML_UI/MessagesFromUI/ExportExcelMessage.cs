@@ -90,13 +90,13 @@ public sealed class ExportExcelMessage : IMessageFromUI<ExcelExportResultMessage
 
         // The extension is dropped and whitespace trimmed; a name that is blank afterwards counts
         // as unsaved.
-        var name = System.IO.Path.GetFileNameWithoutExtension(documentName).Trim();
+        var name = Path.GetFileNameWithoutExtension(documentName).Trim();
         return name.Length == 0 ? null : name;
     }
 
     private static string GetSuggestedFileName(string projectName)
     {
-        var invalidCharacters = System.IO.Path.GetInvalidFileNameChars();
+        var invalidCharacters = Path.GetInvalidFileNameChars();
         // Characters not allowed in file names become '_', so "A/B" suggests "A_B - Urban
         // Metrics.xlsx".
         var safeProjectName = new string(projectName
