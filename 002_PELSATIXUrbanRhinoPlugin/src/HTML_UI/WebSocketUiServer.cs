@@ -8,7 +8,7 @@ using System.Text.Json;
 namespace PELSATIX.Urban.RhinoPlugin.HTML_UI;
 
 /// <summary>
-/// WS server for the UI to connect to. Wrapps a `WebSocketServer` using WebSocketSharp nuget package.
+/// WS server for the UI to connect to. Wraps a `WebSocketServer` using WebSocketSharp nuget package.
 /// </summary>
 public static class WebSocketUiServer
 {
