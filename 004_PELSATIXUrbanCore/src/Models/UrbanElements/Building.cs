@@ -208,7 +208,7 @@ public class Building : IUrbanElement, UrbanGraph.IGraphableAsNode
         }
 
         var orderedFloors= floors
-            .OrderBy(x => ((Curve)x.Outline.Geometry).PointAtStart.Z)
+            .OrderBy(x => x.Outline.Geometry.PointAtStart.Z)
             .ToList();
         
         // An envelope that gives no usable contour throws, so a building always has at least one
@@ -236,8 +236,8 @@ public class Building : IUrbanElement, UrbanGraph.IGraphableAsNode
         const double tolerance = 1e-6;
             
         var zValues = plates
-            .OrderBy(p => ((Curve)p.Outline.Geometry).PointAtStart.Z)
-            .Select(p => ((Curve)p.Outline.Geometry).PointAtStart.Z)
+            .OrderBy(p => p.Outline.Geometry.PointAtStart.Z)
+            .Select(p => p.Outline.Geometry.PointAtStart.Z)
             .ToList();
             
         var heights = new List<double>();
@@ -289,7 +289,7 @@ public class Building : IUrbanElement, UrbanGraph.IGraphableAsNode
     
         // Plates are built in rising Z already, so this sort only keeps the rule that index 0 is
         // the lowest plate.
-        floorPlates = floorPlates.OrderBy(x => ((Curve)x.Outline.Geometry).PointAtStart.Z).ToList();
+        floorPlates = floorPlates.OrderBy(x => x.Outline.Geometry.PointAtStart.Z).ToList();
 
         return floorPlates;
     }

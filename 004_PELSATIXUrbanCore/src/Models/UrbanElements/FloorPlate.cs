@@ -56,7 +56,7 @@ public class FloorPlate : IUrbanElement
     {
         // The centroid depends on AreaMassProperties succeeding for the outline; an open curve
         // gives no result.
-        return AreaMassProperties.Compute(((Polygon2D)Outline).Geometry).Centroid;
+        return AreaMassProperties.Compute(Outline.Geometry).Centroid;
     }
 
     /// <summary>
@@ -86,5 +86,5 @@ public class FloorPlate : IUrbanElement
     /// The level is the Z of the outline's start point, so the rule holds only for flat, horizontal
     /// plates.
     /// </summary>
-    public double Z() => ((Curve)Outline.Geometry).PointAtStart.Z;
+    public double Z() => Outline.Geometry.PointAtStart.Z;
 }
