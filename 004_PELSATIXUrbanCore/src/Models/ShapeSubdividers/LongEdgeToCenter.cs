@@ -28,13 +28,12 @@ public class LongEdgeToCenter : IShapeSubdivider
     public DivisionResult Run(Profile2D profile)
     {
         Rhino.Geometry.PolyCurve outline = profile.Outline.Geometry;
-        Rhino.Geometry.Curve[] segments =
-            ((Rhino.Geometry.Curve)outline).DuplicateSegments();
+        Rhino.Geometry.Curve[] segments = outline.DuplicateSegments();
         // Keeps the original segment indices of the dividerCount longest segments. Ties in length
         // keep outline order, because OrderByDescending is a stable sort.
-        List<int> list = ((IEnumerable<(int, Rhino.Geometry.Curve)>)((IEnumerable<Rhino.Geometry.Curve>)
-            segments).Select<Rhino.Geometry.Curve, (int, Rhino.Geometry.Curve)>((Func<Rhino.Geometry.Curve, int, (int, Rhino.Geometry.Curve)>)((x, i) => (i, x))).OrderByDescending<(int, Rhino.Geometry.Curve), double>(
-            (Func<(int, Rhino.Geometry.Curve), double>)(x => ((Rhino.Geometry.Curve)x.Item2).GetLength()))).Take<(int, Rhino.Geometry.Curve)>(this.dividerCount).Select<(int, Rhino.Geometry.Curve), int>((Func<(int, Rhino.Geometry.Curve), int>)(x => x.Item1)).ToList<int>();
+        List<int> list = segments.Select((x, i) => (i, x))
+            .OrderByDescending(x => x.Item2.GetLength())
+            .Take(this.dividerCount).Select(x => x.Item1).ToList();
         List<Rhino.Geometry.Polyline> polylineList;
         List<Curve2D> curve2DList;
         // With fewer than two usable edges, the result is the input profile as the only part, with
@@ -42,9 +41,8 @@ public class LongEdgeToCenter : IShapeSubdivider
         if (list.Count < 2)
         {
             List<Profile2D> profileList = new List<Profile2D>(1);
-            CollectionsMarshal.SetCount<Profile2D>((List<Profile2D>)profileList,
-                1);
-            Span<Profile2D> span = CollectionsMarshal.AsSpan<Profile2D>((List<Profile2D>)profileList);
+            CollectionsMarshal.SetCount(profileList, 1);
+            Span<Profile2D> span = CollectionsMarshal.AsSpan(profileList);
             int index = 0;
             span[index] = profile;
             return new DivisionResult(profileList,
@@ -59,25 +57,20 @@ public class LongEdgeToCenter : IShapeSubdivider
         {
             var polylines = Rhino.Geometry.Curve.CreateBooleanIntersection(
                     profile.Outline.Geometry,
-                    (Rhino.Geometry.Curve)intersection,
+                    intersection,
                     this.tolerance)
-                .SelectMany<Rhino.Geometry.Curve, Rhino.Geometry.Polyline>(
-                    (Func<Rhino.Geometry.Curve, IEnumerable<Rhino.Geometry.Polyline>>)(x =>
-                        LongEdgeToCenter.CurveToPolylines(x, this.tolerance))).ToList<Rhino.Geometry.Polyline>();
-            polylineList.AddRange((IEnumerable<Rhino.Geometry.Polyline>)polylines);
+                .SelectMany(x => LongEdgeToCenter.CurveToPolylines(x, this.tolerance)).ToList();
+            polylineList.AddRange(polylines);
         }
 
         // The divider curves are the chosen long segments in length order. They are not the cut
         // lines through the centroid.
-        curve2DList = ((IEnumerable<int>)list)
-            .Select<int, Curve2D>((Func<int, Curve2D>)(x =>
-                new Curve2D(segments[x], Guid.NewGuid()))).ToList<Curve2D>();
+        curve2DList = list.Select(x => new Curve2D(segments[x], Guid.NewGuid())).ToList();
         // The resulting profiles carry no holes, even if the input profile had any.
-        return new DivisionResult(polylineList.Select<Rhino.Geometry.Polyline, Profile2D>(
-                (Func<Rhino.Geometry.Polyline, Profile2D>)(x => new Profile2D(
+        return new DivisionResult(polylineList.Select(x => new Profile2D(
                     new PolyCurve2D(x.ToPolylineCurve()),
-                        new List<PolyCurve2D>())))
-            .ToList<Profile2D>(), curve2DList);
+                        new List<PolyCurve2D>()))
+            .ToList(), curve2DList);
     }
 
     private List<PolylineCurve> ToRegions(
@@ -100,17 +93,15 @@ public class LongEdgeToCenter : IShapeSubdivider
             // Control points of the NURBS form are treated as the outline's vertices. This assumes
             // a closed polyline outline of degree 1, whose last point repeats the first.
             List<Point3d> list1 = LongEdgeToCenter.GetInterveningPoints(
-                ((IEnumerable<ControlPoint>)((Rhino.Geometry.Curve)outline).ToNurbsCurve().Points)
-                .Select<ControlPoint, Point3d>(
-                    (Func<ControlPoint, Point3d>)(x => new Point3d(x.X, x.Y, x.Z))).ToList<Point3d>(),
-                thisSegmentIndex, nextSegmentIndex).ToList<Point3d>();
+                outline.ToNurbsCurve().Points
+                    .Select(x => new Point3d(x.X, x.Y, x.Z)).ToList(),
+                thisSegmentIndex, nextSegmentIndex).ToList();
             Point3d pointAtMid2 = array1[nextSegmentIndex].PointAtMid;
             // The ring is: mid of this edge, the vertices between, mid of the next edge, the
             // centroid, then back to the start.
             PolylineCurve polylineCurve = new PolylineCurve(
-                ((IEnumerable<Point3d>)list1)
-                .Prepend<Point3d>(pointAtMid1).Append<Point3d>(pointAtMid2)
-                .Append<Point3d>(centroid).Append<Point3d>(pointAtMid1));
+                list1.Prepend(pointAtMid1).Append(pointAtMid2)
+                .Append(centroid).Append(pointAtMid1));
             polylineCurveList.Add(polylineCurve);
         }
 
@@ -127,10 +118,8 @@ public class LongEdgeToCenter : IShapeSubdivider
         if (curve.TryGetPolyline(out polyline))
         {
             List<Rhino.Geometry.Polyline> polylineList = new List<Rhino.Geometry.Polyline>(1);
-            CollectionsMarshal.SetCount<Rhino.Geometry.Polyline>((List<Rhino.Geometry.Polyline>)polylineList,
-                1);
-            Span<Rhino.Geometry.Polyline> span = CollectionsMarshal.AsSpan<Rhino.Geometry.Polyline>((List<
-                Rhino.Geometry.Polyline>)polylineList);
+            CollectionsMarshal.SetCount(polylineList, 1);
+            Span<Rhino.Geometry.Polyline> span = CollectionsMarshal.AsSpan(polylineList);
             int index = 0;
             span[index] = polyline;
             return polylineList;
@@ -143,33 +132,31 @@ public class LongEdgeToCenter : IShapeSubdivider
         }
 
         Rhino.Geometry.Polyline polyline1 = new Rhino.Geometry.Polyline();
-        ((Rhino.Collections.RhinoList<Point3d>)polyline1).Add(curve.PointAtStart);
+        polyline1.Add(curve.PointAtStart);
         Rhino.Geometry.Polyline polyline2 = polyline1;
         Rhino.Geometry.Curve[] array = curveArray;
         for (int index = 0; index < array.Length; ++index)
         {
             Rhino.Geometry.Curve curve1 = array[index];
-            ((Rhino.Collections.RhinoList<Point3d>)polyline2).Add(curve1.PointAtEnd);
+            polyline2.Add(curve1.PointAtEnd);
         }
 
-        if (((Rhino.Collections.RhinoList<Point3d>)polyline2).Count < 2)
+        if (polyline2.Count < 2)
         {
             return new List<Rhino.Geometry.Polyline>();
         }
 
-        int index1 = ((Rhino.Collections.RhinoList<Point3d>)polyline2).Count - 1;
+        int index1 = polyline2.Count - 1;
         // This snaps a closing point that duplicates the start within tolerance onto the start,
         // so the polyline closes exactly.
-        if (index1 > 0 && ((Rhino.Collections.RhinoList<Point3d>)polyline2)[index1]
-                .DistanceTo(((Rhino.Collections.RhinoList<Point3d>)polyline2)[0]) < tolerance)
+        if (index1 > 0 && polyline2[index1].DistanceTo(polyline2[0]) < tolerance)
         {
-            ((Rhino.Collections.RhinoList<Point3d>)polyline2)[index1] = ((Rhino.Collections.RhinoList<Point3d>)polyline2)[0];
+            polyline2[index1] = polyline2[0];
         }
 
         List<Rhino.Geometry.Polyline> polylineList1 = new List<Rhino.Geometry.Polyline>(1);
-        CollectionsMarshal.SetCount<Rhino.Geometry.Polyline>((List<Rhino.Geometry.Polyline>)polylineList1,
-            1);
-        Span<Rhino.Geometry.Polyline> span1 = CollectionsMarshal.AsSpan<Rhino.Geometry.Polyline>(polylineList1);
+        CollectionsMarshal.SetCount(polylineList1, 1);
+        Span<Rhino.Geometry.Polyline> span1 = CollectionsMarshal.AsSpan(polylineList1);
         int index2 = 0;
         span1[index2] = polyline2;
         return polylineList1;
