@@ -126,7 +126,7 @@ public class Polygon2D : IGeometryElement<PolylineCurve>
         if (start.DistanceTo(end) > 0.000001)
             points.Add(start);
 
-        var curve = new Rhino.Geometry.PolylineCurve(points);
+        var curve = new PolylineCurve(points);
 
         // A closed polyline can still be rejected by the constructor if it fails the XY plane
         // check.

@@ -113,7 +113,7 @@ namespace PELSATIX.Urban.Core.Models.GeometryElements
             return new Profile2D(outline, holes);
         }
 
-        public Rhino.Geometry.Point2d Centroid()
+        public Point2d Centroid()
         {
             // Centroid goes through Geometry, so it ignores any hole that GetBrep dropped.
             return AreaMassProperties.Compute(Geometry).Centroid.ToPoint2d();

@@ -83,12 +83,12 @@ public static class ProjectMetricsCalculator
 
             // Only X and Y are kept from the center and Z is set to the plane origin height, so a
             // building's elevation does not affect the test.
-            var buildingCenterOnPlane = new Rhino.Geometry.Point3d(buildingCenter.X, buildingCenter.Y, parcelPlane.OriginZ);
+            var buildingCenterOnPlane = new Point3d(buildingCenter.X, buildingCenter.Y, parcelPlane.OriginZ);
             
             // Points on the boundary within tolerance count as Coincident, not Inside, so they are
             // not added.
             if (parcelCurve.Contains(buildingCenterOnPlane, parcelPlane, tolerance)
-                is Rhino.Geometry.PointContainment.Inside)
+                is PointContainment.Inside)
             {
                 // Index i works only because buildingMetrics matches urbanModel.Buildings in order
                 // and count.

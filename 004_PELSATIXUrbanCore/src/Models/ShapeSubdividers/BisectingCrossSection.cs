@@ -48,8 +48,8 @@ namespace PELSATIX.Urban.Core.Models.ShapeSubdividers
             // ── 4. Build two half-space rectangles as PolyCurve tools ────
             // Each half is one side of the bounding rectangle, split along
             // the cut line.
-            var tool1 = PELSATIX.Urban.Core.Extensions.CurveExtensions.ToPolyCurve(new PolylineCurve(new[] { cutStart, boxPts[(longestSideMidpointIndex + 1) % 4], boxPts[(longestSideMidpointIndex + 2) % 4], cutEnd, cutStart }));
-            var tool2 = PELSATIX.Urban.Core.Extensions.CurveExtensions.ToPolyCurve(new PolylineCurve(new[] { cutEnd, boxPts[(longestSideMidpointIndex + 3) % 4], boxPts[longestSideMidpointIndex % 4], cutStart, cutEnd }));
+            var tool1 = CurveExtensions.ToPolyCurve(new PolylineCurve(new[] { cutStart, boxPts[(longestSideMidpointIndex + 1) % 4], boxPts[(longestSideMidpointIndex + 2) % 4], cutEnd, cutStart }));
+            var tool2 = CurveExtensions.ToPolyCurve(new PolylineCurve(new[] { cutEnd, boxPts[(longestSideMidpointIndex + 3) % 4], boxPts[longestSideMidpointIndex % 4], cutStart, cutEnd }));
 
             // ── 5. Boolean intersection: parcel boundary ∩ each tool ─────
             var fragments = new List<Profile2D>();

@@ -27,14 +27,14 @@ public class LongEdgeToCenter : IShapeSubdivider
 
     public DivisionResult Run(Profile2D profile)
     {
-        Rhino.Geometry.PolyCurve outline = profile.Outline.Geometry;
-        Rhino.Geometry.Curve[] segments = outline.DuplicateSegments();
+        PolyCurve outline = profile.Outline.Geometry;
+        Curve[] segments = outline.DuplicateSegments();
         // Keeps the original segment indices of the dividerCount longest segments. Ties in length
         // keep outline order, because OrderByDescending is a stable sort.
         List<int> list = segments.Select((x, i) => (i, x))
             .OrderByDescending(x => x.Item2.GetLength())
             .Take(this.dividerCount).Select(x => x.Item1).ToList();
-        List<Rhino.Geometry.Polyline> polylineList;
+        List<Polyline> polylineList;
         List<Curve2D> curve2DList;
         // With fewer than two usable edges, the result is the input profile as the only part, with
         // no divider curves.
@@ -52,14 +52,14 @@ public class LongEdgeToCenter : IShapeSubdivider
         // Each wedge is clipped against the outline, so concave outlines give only the parts lying
         // inside the plot. One wedge can yield several polylines.
         List<PolylineCurve> regions = ToRegions(profile.Outline.Geometry, list);
-        polylineList = new List<Rhino.Geometry.Polyline>();
+        polylineList = new List<Polyline>();
         foreach (PolylineCurve intersection in regions)
         {
-            var polylines = Rhino.Geometry.Curve.CreateBooleanIntersection(
+            var polylines = Curve.CreateBooleanIntersection(
                     profile.Outline.Geometry,
                     intersection,
                     this.tolerance)
-                .SelectMany(x => LongEdgeToCenter.CurveToPolylines(x, this.tolerance)).ToList();
+                .SelectMany(x => CurveToPolylines(x, this.tolerance)).ToList();
             polylineList.AddRange(polylines);
         }
 
@@ -74,12 +74,12 @@ public class LongEdgeToCenter : IShapeSubdivider
     }
 
     private List<PolylineCurve> ToRegions(
-        Rhino.Geometry.PolyCurve outline,
+        PolyCurve outline,
         List<int> divisionSegments)
     {
         Point3d centroid = AreaMassProperties.Compute(outline).Centroid;
         List<PolylineCurve> polylineCurveList = new List<PolylineCurve>();
-        Rhino.Geometry.Curve[] array1 = outline.DuplicateSegments();
+        Curve[] array1 = outline.DuplicateSegments();
         // This sorts the caller's list in place, so region order follows the outline rather than
         // edge length. The last region wraps from the highest index back to the lowest.
         divisionSegments.Sort();
@@ -92,7 +92,7 @@ public class LongEdgeToCenter : IShapeSubdivider
             Point3d pointAtMid1 = array1[thisSegmentIndex].PointAtMid;
             // Control points of the NURBS form are treated as the outline's vertices. This assumes
             // a closed polyline outline of degree 1, whose last point repeats the first.
-            List<Point3d> list1 = LongEdgeToCenter.GetInterveningPoints(
+            List<Point3d> list1 = GetInterveningPoints(
                 outline.ToNurbsCurve().Points
                     .Select(x => new Point3d(x.X, x.Y, x.Z)).ToList(),
                 thisSegmentIndex, nextSegmentIndex).ToList();
@@ -108,42 +108,42 @@ public class LongEdgeToCenter : IShapeSubdivider
         return polylineCurveList;
     }
 
-    private static List<Rhino.Geometry.Polyline> CurveToPolylines(
-        Rhino.Geometry.Curve curve,
+    private static List<Polyline> CurveToPolylines(
+        Curve curve,
         double tolerance)
     {
-        Rhino.Geometry.Polyline polyline;
+        Polyline polyline;
         // Polyline-shaped curves pass through directly. Others are approximated by chaining their
         // segment endpoints, so any curvature inside a segment is lost.
         if (curve.TryGetPolyline(out polyline))
         {
-            List<Rhino.Geometry.Polyline> polylineList = new List<Rhino.Geometry.Polyline>(1);
+            List<Polyline> polylineList = new List<Polyline>(1);
             CollectionsMarshal.SetCount(polylineList, 1);
-            Span<Rhino.Geometry.Polyline> span = CollectionsMarshal.AsSpan(polylineList);
+            Span<Polyline> span = CollectionsMarshal.AsSpan(polylineList);
             int index = 0;
             span[index] = polyline;
             return polylineList;
         }
 
-        Rhino.Geometry.Curve[] curveArray = curve.DuplicateSegments();
+        Curve[] curveArray = curve.DuplicateSegments();
         if (curveArray == null || curveArray.Length == 0)
         {
-            return new List<Rhino.Geometry.Polyline>();
+            return new List<Polyline>();
         }
 
-        Rhino.Geometry.Polyline polyline1 = new Rhino.Geometry.Polyline();
+        Polyline polyline1 = new Polyline();
         polyline1.Add(curve.PointAtStart);
-        Rhino.Geometry.Polyline polyline2 = polyline1;
-        Rhino.Geometry.Curve[] array = curveArray;
+        Polyline polyline2 = polyline1;
+        Curve[] array = curveArray;
         for (int index = 0; index < array.Length; ++index)
         {
-            Rhino.Geometry.Curve curve1 = array[index];
+            Curve curve1 = array[index];
             polyline2.Add(curve1.PointAtEnd);
         }
 
         if (polyline2.Count < 2)
         {
-            return new List<Rhino.Geometry.Polyline>();
+            return new List<Polyline>();
         }
 
         int index1 = polyline2.Count - 1;
@@ -154,9 +154,9 @@ public class LongEdgeToCenter : IShapeSubdivider
             polyline2[index1] = polyline2[0];
         }
 
-        List<Rhino.Geometry.Polyline> polylineList1 = new List<Rhino.Geometry.Polyline>(1);
+        List<Polyline> polylineList1 = new List<Polyline>(1);
         CollectionsMarshal.SetCount(polylineList1, 1);
-        Span<Rhino.Geometry.Polyline> span1 = CollectionsMarshal.AsSpan(polylineList1);
+        Span<Polyline> span1 = CollectionsMarshal.AsSpan(polylineList1);
         int index2 = 0;
         span1[index2] = polyline2;
         return polylineList1;

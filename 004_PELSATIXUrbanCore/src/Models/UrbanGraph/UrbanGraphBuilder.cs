@@ -188,7 +188,7 @@ internal class UrbanGraphBuilder
             {
                 // Containment is checked in the world XY plane, and only a point that is strictly
                 // Inside counts; a point on the boundary links to no lot.
-                if (parcel.Outline.Geometry.Contains(building.NodePoint, Rhino.Geometry.Plane.WorldXY, tolerance) == Rhino.Geometry.PointContainment.Inside)
+                if (parcel.Outline.Geometry.Contains(building.NodePoint, Plane.WorldXY, tolerance) == PointContainment.Inside)
                 {
                     var edge = new Edge(parcelNode, buildingNode);
                     graph.Edges.Add(edge);
@@ -370,5 +370,5 @@ internal class UrbanGraphBuilder
     }
     
     // helpers
-    private sealed record NodeData(Rhino.Geometry.Point3d Point, HashSet<IGraphableAsEdge> Items);
+    private sealed record NodeData(Point3d Point, HashSet<IGraphableAsEdge> Items);
 }
