@@ -43,8 +43,7 @@ public class LongEdgeToCenter : IShapeSubdivider
             List<Profile2D> profileList = new List<Profile2D>(1);
             CollectionsMarshal.SetCount(profileList, 1);
             Span<Profile2D> span = CollectionsMarshal.AsSpan(profileList);
-            int index = 0;
-            span[index] = profile;
+            span[0] = profile;
             return new DivisionResult(profileList,
                 new List<Curve2D>());
         }
@@ -120,8 +119,7 @@ public class LongEdgeToCenter : IShapeSubdivider
             List<Polyline> polylineList = new List<Polyline>(1);
             CollectionsMarshal.SetCount(polylineList, 1);
             Span<Polyline> span = CollectionsMarshal.AsSpan(polylineList);
-            int index = 0;
-            span[index] = polyline;
+            span[0] = polyline;
             return polylineList;
         }
 
@@ -133,32 +131,29 @@ public class LongEdgeToCenter : IShapeSubdivider
 
         Polyline polyline1 = new Polyline();
         polyline1.Add(curve.PointAtStart);
-        Polyline polyline2 = polyline1;
-        Curve[] array = curveArray;
-        for (int index = 0; index < array.Length; ++index)
+        for (int index = 0; index < curveArray.Length; ++index)
         {
-            Curve curve1 = array[index];
-            polyline2.Add(curve1.PointAtEnd);
+            Curve curve1 = curveArray[index];
+            polyline1.Add(curve1.PointAtEnd);
         }
 
-        if (polyline2.Count < 2)
+        if (polyline1.Count < 2)
         {
             return new List<Polyline>();
         }
 
-        int index1 = polyline2.Count - 1;
+        int index1 = polyline1.Count - 1;
         // This snaps a closing point that duplicates the start within tolerance onto the start,
         // so the polyline closes exactly.
-        if (index1 > 0 && polyline2[index1].DistanceTo(polyline2[0]) < tolerance)
+        if (index1 > 0 && polyline1[index1].DistanceTo(polyline1[0]) < tolerance)
         {
-            polyline2[index1] = polyline2[0];
+            polyline1[index1] = polyline1[0];
         }
 
         List<Polyline> polylineList1 = new List<Polyline>(1);
         CollectionsMarshal.SetCount(polylineList1, 1);
         Span<Polyline> span1 = CollectionsMarshal.AsSpan(polylineList1);
-        int index2 = 0;
-        span1[index2] = polyline2;
+        span1[0] = polyline1;
         return polylineList1;
     }
 

@@ -71,8 +71,7 @@ public class FloorPlate : IUrbanElement
         // span without an Add.
         CollectionsMarshal.SetCount(result, length);
         var span = CollectionsMarshal.AsSpan(result);
-        var index = 0;
-        span[index] = Outline.Id;
+        span[0] = Outline.Id;
         return result;
     }
 
