@@ -31,14 +31,14 @@ public class LongEdgeToCenter : IShapeSubdivider
         Curve[] segments = outline.DuplicateSegments();
         // Keeps the original segment indices of the dividerCount longest segments. Ties in length
         // keep outline order, because OrderByDescending is a stable sort.
-        List<int> list = segments.Select((x, i) => (i, x))
+        List<int> divisionSegments = segments.Select((x, i) => (i, x))
             .OrderByDescending(x => x.Item2.GetLength())
             .Take(this.dividerCount).Select(x => x.Item1).ToList();
         List<Polyline> polylineList;
         List<Curve2D> curve2DList;
         // With fewer than two usable edges, the result is the input profile as the only part, with
         // no divider curves.
-        if (list.Count < 2)
+        if (divisionSegments.Count < 2)
         {
             List<Profile2D> profileList = new List<Profile2D>(1);
             CollectionsMarshal.SetCount(profileList, 1);
@@ -50,13 +50,13 @@ public class LongEdgeToCenter : IShapeSubdivider
 
         // Each wedge is clipped against the outline, so concave outlines give only the parts lying
         // inside the plot. One wedge can yield several polylines.
-        List<PolylineCurve> regions = ToRegions(profile.Outline.Geometry, list);
+        List<PolylineCurve> regions = ToRegions(profile.Outline.Geometry, divisionSegments);
         polylineList = new List<Polyline>();
-        foreach (PolylineCurve intersection in regions)
+        foreach (PolylineCurve region in regions)
         {
             var polylines = Curve.CreateBooleanIntersection(
                     profile.Outline.Geometry,
-                    intersection,
+                    region,
                     this.tolerance)
                 .SelectMany(x => CurveToPolylines(x, this.tolerance)).ToList();
             polylineList.AddRange(polylines);
@@ -64,7 +64,7 @@ public class LongEdgeToCenter : IShapeSubdivider
 
         // The divider curves are the chosen long segments in length order. They are not the cut
         // lines through the centroid.
-        curve2DList = list.Select(x => new Curve2D(segments[x], Guid.NewGuid())).ToList();
+        curve2DList = divisionSegments.Select(x => new Curve2D(segments[x], Guid.NewGuid())).ToList();
         // The resulting profiles carry no holes, even if the input profile had any.
         return new DivisionResult(polylineList.Select(x => new Profile2D(
                     new PolyCurve2D(x.ToPolylineCurve()),
@@ -78,28 +78,28 @@ public class LongEdgeToCenter : IShapeSubdivider
     {
         Point3d centroid = AreaMassProperties.Compute(outline).Centroid;
         List<PolylineCurve> polylineCurveList = new List<PolylineCurve>();
-        Curve[] array1 = outline.DuplicateSegments();
+        Curve[] segments = outline.DuplicateSegments();
         // This sorts the caller's list in place, so region order follows the outline rather than
         // edge length. The last region wraps from the highest index back to the lowest.
         divisionSegments.Sort();
-        for (int index1 = 0; index1 < divisionSegments.Count; ++index1)
+        for (int i = 0; i < divisionSegments.Count; ++i)
         {
-            int thisSegmentIndex = divisionSegments[index1];
+            int thisSegmentIndex = divisionSegments[i];
             // For example, with indices [1, 4], the regions are 1→4 and 4→1 (wrapping).
             int nextSegmentIndex =
-                divisionSegments[(index1 + 1) % divisionSegments.Count];
-            Point3d pointAtMid1 = array1[thisSegmentIndex].PointAtMid;
+                divisionSegments[(i + 1) % divisionSegments.Count];
+            Point3d pointAtMid1 = segments[thisSegmentIndex].PointAtMid;
             // Control points of the NURBS form are treated as the outline's vertices. This assumes
             // a closed polyline outline of degree 1, whose last point repeats the first.
-            List<Point3d> list1 = GetInterveningPoints(
+            List<Point3d> interveningPoints = GetInterveningPoints(
                 outline.ToNurbsCurve().Points
                     .Select(x => new Point3d(x.X, x.Y, x.Z)).ToList(),
                 thisSegmentIndex, nextSegmentIndex).ToList();
-            Point3d pointAtMid2 = array1[nextSegmentIndex].PointAtMid;
+            Point3d pointAtMid2 = segments[nextSegmentIndex].PointAtMid;
             // The ring is: mid of this edge, the vertices between, mid of the next edge, the
             // centroid, then back to the start.
             PolylineCurve polylineCurve = new PolylineCurve(
-                list1.Prepend(pointAtMid1).Append(pointAtMid2)
+                interveningPoints.Prepend(pointAtMid1).Append(pointAtMid2)
                 .Append(centroid).Append(pointAtMid1));
             polylineCurveList.Add(polylineCurve);
         }
@@ -123,18 +123,18 @@ public class LongEdgeToCenter : IShapeSubdivider
             return polylineList;
         }
 
-        Curve[] curveArray = curve.DuplicateSegments();
-        if (curveArray == null || curveArray.Length == 0)
+        Curve[] segments = curve.DuplicateSegments();
+        if (segments == null || segments.Length == 0)
         {
             return new List<Polyline>();
         }
 
         Polyline polyline1 = new Polyline();
         polyline1.Add(curve.PointAtStart);
-        for (int index = 0; index < curveArray.Length; ++index)
+        for (int index = 0; index < segments.Length; ++index)
         {
-            Curve curve1 = curveArray[index];
-            polyline1.Add(curve1.PointAtEnd);
+            Curve segment = segments[index];
+            polyline1.Add(segment.PointAtEnd);
         }
 
         if (polyline1.Count < 2)
@@ -142,12 +142,12 @@ public class LongEdgeToCenter : IShapeSubdivider
             return new List<Polyline>();
         }
 
-        int index1 = polyline1.Count - 1;
+        int lastIndex = polyline1.Count - 1;
         // This snaps a closing point that duplicates the start within tolerance onto the start,
         // so the polyline closes exactly.
-        if (index1 > 0 && polyline1[index1].DistanceTo(polyline1[0]) < tolerance)
+        if (lastIndex > 0 && polyline1[lastIndex].DistanceTo(polyline1[0]) < tolerance)
         {
-            polyline1[index1] = polyline1[0];
+            polyline1[lastIndex] = polyline1[0];
         }
 
         List<Polyline> polylineList1 = new List<Polyline>(1);
