@@ -49,13 +49,13 @@ public class PolyCurve2D : IGeometryElement<PolyCurve>
     /// <summary>
     /// Creates a planar Brep from the current <see cref="Geometry"/>.
     /// </summary>
-    /// <param name="tolerence">The geometric tolerance for making the brep.</param>
+    /// <param name="tolerance">The geometric tolerance for making the brep.</param>
     /// <remarks>
     /// If a planar Brep cannot be created, then null is returned.
     /// </remarks>
     /// <returns>Brep or null if a planar brep cannot be created.</returns>
-    public Brep? ToBrep(double tolerence = 1e-5) =>
-        Brep.CreatePlanarBreps(Geometry, tolerence)?.FirstOrDefault();
+    public Brep? ToBrep(double tolerance = 1e-5) =>
+        Brep.CreatePlanarBreps(Geometry, tolerance)?.FirstOrDefault();
 
     /// <summary>
     /// Creates a rectangle between the two 2d points defined.
@@ -65,11 +65,11 @@ public class PolyCurve2D : IGeometryElement<PolyCurve>
     /// </remarks>
     /// <param name="min">One corner of the rectangle.</param>
     /// <param name="max">The opposite corner of the rectangle.</param>
-    /// <param name="tolerence">Distance below which the two points are treated as equal.</param>
-    public static PolyCurve2D? Rectangle(Point2d min, Point2d max, double tolerence = 1e-5)
+    /// <param name="tolerance">Distance below which the two points are treated as equal.</param>
+    public static PolyCurve2D? Rectangle(Point2d min, Point2d max, double tolerance = 1e-5)
     {
         // exit early if the two points are effectively at the same point
-        if (min.EpsilonEquals(max, tolerence)) return null;
+        if (min.EpsilonEquals(max, tolerance)) return null;
 
         // Corners are listed in the order min, (max.X, min.Y), max, (min.X, max.Y) and the first
         // is repeated to close the loop. The winding reverses when max is below or left of min.
