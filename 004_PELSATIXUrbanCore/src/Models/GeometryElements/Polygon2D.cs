@@ -97,7 +97,7 @@ public class Polygon2D : IGeometryElement<PolylineCurve>
         for (var i = 0; i < polyline.PointCount; i++)
         {
             var point = polyline.PointAt(i);
-            coordinates.Add(new ValueTuple<double, double>(point.X, point.Y));
+            coordinates.Add((point.X, point.Y));
         }
 
         return Create(coordinates);
