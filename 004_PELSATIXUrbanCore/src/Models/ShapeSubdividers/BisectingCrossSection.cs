@@ -39,17 +39,17 @@ namespace PELSATIX.Urban.Core.Models.ShapeSubdividers
             var boxPts = boxPline.ToArray(); // 4 corners (+ duplicate close = 5)
 
             // ── 3. Find longest side of the box to orient the cross-section ──
-            var longestSideMidpointIndex = FindLongestEdge(boxPts);
+            var longestEdgeIndex = FindLongestEdge(boxPts);
 
             // Midpoints of the two longest sides define the cut line
-            var cutStart = (boxPts[longestSideMidpointIndex] + boxPts[(longestSideMidpointIndex + 1) % 4]) / 2;
-            var cutEnd = (boxPts[(longestSideMidpointIndex + 2) % 4] + boxPts[(longestSideMidpointIndex + 3) % 4]) / 2;
+            var cutStart = (boxPts[longestEdgeIndex] + boxPts[(longestEdgeIndex + 1) % 4]) / 2;
+            var cutEnd = (boxPts[(longestEdgeIndex + 2) % 4] + boxPts[(longestEdgeIndex + 3) % 4]) / 2;
 
             // ── 4. Build two half-space rectangles as PolyCurve tools ────
             // Each half is one side of the bounding rectangle, split along
             // the cut line.
-            var tool1 = CurveExtensions.ToPolyCurve(new PolylineCurve(new[] { cutStart, boxPts[(longestSideMidpointIndex + 1) % 4], boxPts[(longestSideMidpointIndex + 2) % 4], cutEnd, cutStart }));
-            var tool2 = CurveExtensions.ToPolyCurve(new PolylineCurve(new[] { cutEnd, boxPts[(longestSideMidpointIndex + 3) % 4], boxPts[longestSideMidpointIndex % 4], cutStart, cutEnd }));
+            var tool1 = CurveExtensions.ToPolyCurve(new PolylineCurve(new[] { cutStart, boxPts[(longestEdgeIndex + 1) % 4], boxPts[(longestEdgeIndex + 2) % 4], cutEnd, cutStart }));
+            var tool2 = CurveExtensions.ToPolyCurve(new PolylineCurve(new[] { cutEnd, boxPts[(longestEdgeIndex + 3) % 4], boxPts[longestEdgeIndex % 4], cutStart, cutEnd }));
 
             // ── 5. Boolean intersection: parcel boundary ∩ each tool ─────
             var fragments = new List<Profile2D>();
@@ -199,7 +199,7 @@ namespace PELSATIX.Urban.Core.Models.ShapeSubdividers
 
         private static int FindLongestEdge(Point3d[] boxPts)
         {
-            var longestSideMidpointIndex = 0;
+            var longestEdgeIndex = 0;
             var maxLength = 0.0;
 
             for (var i = 0; i < 4; i++)
@@ -210,11 +210,11 @@ namespace PELSATIX.Urban.Core.Models.ShapeSubdividers
                 if (length > maxLength)
                 {
                     maxLength = length;
-                    longestSideMidpointIndex = i;
+                    longestEdgeIndex = i;
                 }
             }
 
-            return longestSideMidpointIndex;
+            return longestEdgeIndex;
         }
     }
 }

@@ -145,7 +145,7 @@ internal class UrbanGraphBuilder
                 // A lot counts as near when its outline lies within half the street width plus the
                 // tolerance of the edge midpoint; for example a street of width 8 with tolerance
                 // 1e-5 gives a reach of 4.00001.
-                var unreachableDistance = transitSource.Width / 2 + tolerance;
+                var reach = transitSource.Width / 2 + tolerance;
                 
                 // Only the midpoint of each segment is tested, so a lot beside the end of a long
                 // segment can fall outside the reach.
@@ -153,7 +153,7 @@ internal class UrbanGraphBuilder
                 
                 // A lot near several segments gets two edges per segment, so a node shared by
                 // neighbouring segments can be linked to the same lot more than once.
-                if (parcel.Outline.Geometry.ClosestPoint(edgeCenter, out var _, unreachableDistance))
+                if (parcel.Outline.Geometry.ClosestPoint(edgeCenter, out var _, reach))
                 {
                     // attach outline to end nodes
                     var edge1 = new  Edge(transitTopologicalEdge.Start, parcelNode);
