@@ -39,9 +39,9 @@ namespace PELSATIX.Urban.Core.Models.GeometryElements
         {
             // Holes are subtracted without checking they lie inside the outline, so an overlapping
             // or outside hole still reduces the result.
-            var a = Outline.Area();
-            var b = Holes.Sum(x => x.Area());
-            return a - b;
+            var outlineArea = Outline.Area();
+            var holesArea = Holes.Sum(x => x.Area());
+            return outlineArea - holesArea;
         }
 
         /// <summary>
