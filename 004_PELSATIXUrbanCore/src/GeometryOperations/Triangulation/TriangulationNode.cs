@@ -131,14 +131,14 @@ internal class TriangulationNode
 
     private void SplitByVertex(TriangulationVertex vertex)
     {
-        var (leftTrap, rightTrap) = Trapezoid.SplitByVertex(vertex);
+        var (bottomTrap, topTrap) = Trapezoid.SplitByVertex(vertex);
 
         // The leaf becomes an inner node in place, so every parent keeps reaching it without being
         // relinked.
         _nodeType = NodeType.Vertex;
         _associatedObj = vertex;
-        _leftChild = new TriangulationNode(leftTrap, this);
-        _rightChild = new TriangulationNode(rightTrap, this);
+        _leftChild = new TriangulationNode(bottomTrap, this);
+        _rightChild = new TriangulationNode(topTrap, this);
     }
 
     private void SplitByEdge(

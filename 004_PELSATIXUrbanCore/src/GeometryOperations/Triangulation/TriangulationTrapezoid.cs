@@ -161,26 +161,26 @@ internal class TriangulationTrapezoid
     /// <summary>
     /// Cuts this trapezoid horizontally at the vertex. The copy becomes the lower part and takes
     /// over the old lower neighbors; this instance keeps the upper part. The tuple returns the
-    /// lower part first, under the name Top.
+    /// lower part first.
     /// </summary>
-    internal (TriangulationTrapezoid Top, TriangulationTrapezoid Bottom) SplitByVertex(
+    internal (TriangulationTrapezoid Bottom, TriangulationTrapezoid Top) SplitByVertex(
         TriangulationVertex vertex)
     {
         var self = this;
-        var leftTrap = self.Duplicate();
+        var bottomTrap = self.Duplicate();
         self.BottomVertex = vertex;
-        leftTrap.TopVertex = vertex;
-        leftTrap.TrapezoidsAbove = new List<TriangulationTrapezoid> { self };
-        leftTrap.TrapezoidsBelow = self.TrapezoidsBelow;
+        bottomTrap.TopVertex = vertex;
+        bottomTrap.TrapezoidsAbove = new List<TriangulationTrapezoid> { self };
+        bottomTrap.TrapezoidsBelow = self.TrapezoidsBelow;
         // Lower neighbors still point up at this instance, so their links are redirected to the
         // new lower part.
         foreach (var adjacent in self.TrapezoidsBelow)
         {
-            TriangulationTrapezoid.Replace(adjacent.TrapezoidsAbove, self, leftTrap);
+            TriangulationTrapezoid.Replace(adjacent.TrapezoidsAbove, self, bottomTrap);
         }
 
-        self.TrapezoidsBelow = new List<TriangulationTrapezoid> { leftTrap };
-        return (leftTrap, self);
+        self.TrapezoidsBelow = new List<TriangulationTrapezoid> { bottomTrap };
+        return (bottomTrap, self);
     }
 
     /// <summary>
@@ -192,11 +192,11 @@ internal class TriangulationTrapezoid
         TriangulationEdge edge)
     {
         var self = this;
-        var rightTrap = self.Duplicate();
+        var leftTrap = self.Duplicate();
         // Set through the property so the copy is listed under the new edge in the reverse index.
-        rightTrap.RightEdge = edge;
+        leftTrap.RightEdge = edge;
         self.LeftEdge = edge;
-        return (rightTrap, self);
+        return (leftTrap, self);
     }
 
     /// <summary>
