@@ -166,21 +166,20 @@ internal class TriangulationTrapezoid
     internal (TriangulationTrapezoid Bottom, TriangulationTrapezoid Top) SplitByVertex(
         TriangulationVertex vertex)
     {
-        var self = this;
-        var bottomTrap = self.Duplicate();
-        self.BottomVertex = vertex;
+        var bottomTrap = this.Duplicate();
+        this.BottomVertex = vertex;
         bottomTrap.TopVertex = vertex;
-        bottomTrap.TrapezoidsAbove = new List<TriangulationTrapezoid> { self };
-        bottomTrap.TrapezoidsBelow = self.TrapezoidsBelow;
+        bottomTrap.TrapezoidsAbove = new List<TriangulationTrapezoid> { this };
+        bottomTrap.TrapezoidsBelow = this.TrapezoidsBelow;
         // Lower neighbors still point up at this instance, so their links are redirected to the
         // new lower part.
-        foreach (var adjacent in self.TrapezoidsBelow)
+        foreach (var adjacent in this.TrapezoidsBelow)
         {
-            TriangulationTrapezoid.Replace(adjacent.TrapezoidsAbove, self, bottomTrap);
+            TriangulationTrapezoid.Replace(adjacent.TrapezoidsAbove, this, bottomTrap);
         }
 
-        self.TrapezoidsBelow = new List<TriangulationTrapezoid> { bottomTrap };
-        return (bottomTrap, self);
+        this.TrapezoidsBelow = new List<TriangulationTrapezoid> { bottomTrap };
+        return (bottomTrap, this);
     }
 
     /// <summary>
@@ -191,12 +190,11 @@ internal class TriangulationTrapezoid
     internal (TriangulationTrapezoid Left, TriangulationTrapezoid Right) SplitByEdge(
         TriangulationEdge edge)
     {
-        var self = this;
-        var leftTrap = self.Duplicate();
+        var leftTrap = this.Duplicate();
         // Set through the property so the copy is listed under the new edge in the reverse index.
         leftTrap.RightEdge = edge;
-        self.LeftEdge = edge;
-        return (leftTrap, self);
+        this.LeftEdge = edge;
+        return (leftTrap, this);
     }
 
     /// <summary>
