@@ -108,7 +108,7 @@ internal class TriangulationTrapezoid
             return false;
         }
 
-        if (!TriangulationTrapezoid.TrapsByRightEdge.TryGetValue(
+        if (!TrapsByRightEdge.TryGetValue(
             this.LeftEdge.Value,
             out var chords) || chords.Count == 0)
         {
@@ -152,7 +152,7 @@ internal class TriangulationTrapezoid
     internal void RemoveFromEdgeRegistry()
     {
         if (this._rightEdge is TriangulationEdge edge
-            && TriangulationTrapezoid.TrapsByRightEdge.TryGetValue(edge, out var traps))
+            && TrapsByRightEdge.TryGetValue(edge, out var traps))
         {
             traps.Remove(this);
         }
@@ -175,7 +175,7 @@ internal class TriangulationTrapezoid
         // new lower part.
         foreach (var adjacent in this.TrapezoidsBelow)
         {
-            TriangulationTrapezoid.Replace(adjacent.TrapezoidsAbove, this, bottomTrap);
+            Replace(adjacent.TrapezoidsAbove, this, bottomTrap);
         }
 
         this.TrapezoidsBelow = new List<TriangulationTrapezoid> { bottomTrap };
@@ -229,11 +229,11 @@ internal class TriangulationTrapezoid
     /// </summary>
     private void RegisterInEdgeRegistry(TriangulationEdge edge)
     {
-        if (!TriangulationTrapezoid.TrapsByRightEdge.TryGetValue(
+        if (!TrapsByRightEdge.TryGetValue(
             edge, out var traps))
         {
             traps = new HashSet<TriangulationTrapezoid>();
-            TriangulationTrapezoid.TrapsByRightEdge[edge] = traps;
+            TrapsByRightEdge[edge] = traps;
         }
 
         traps.Add(this);
@@ -246,7 +246,7 @@ internal class TriangulationTrapezoid
     {
         // The index is static and shared by every decomposition, so it must be cleared between
         // runs or stale trapezoids would affect inside tests.
-        TriangulationTrapezoid.TrapsByRightEdge.Clear();
+        TrapsByRightEdge.Clear();
     }
 
     /// <summary>
@@ -341,14 +341,14 @@ internal class TriangulationTrapezoid
                     || trapezoidsStack[trapezoidsStack.Count - 1]._rightEdge
                         != trap._rightEdge)
                 {
-                    TriangulationTrapezoid.MergeTrapezoidsStack(trapezoidsStack);
+                    MergeTrapezoidsStack(trapezoidsStack);
                     trapezoidsStack = new List<TriangulationTrapezoid>();
                 }
 
                 trapezoidsStack.Add(trap);
             }
 
-            TriangulationTrapezoid.MergeTrapezoidsStack(trapezoidsStack);
+            MergeTrapezoidsStack(trapezoidsStack);
         }
     }
 
@@ -405,7 +405,7 @@ internal class TriangulationTrapezoid
 
                 endTrapLeft.SetAdjacentTraps(adjacentTraps, topEnd);
                 endTrapRight.SetAdjacentTraps([], topEnd);
-                TriangulationTrapezoid.Replace(
+                Replace(
                     adjacentTraps[0].GetAdjacentTraps(!topEnd), endTrapRight, endTrapLeft);
             }
             else
@@ -421,7 +421,7 @@ internal class TriangulationTrapezoid
                 var adjacentTrap1 = adjacentTraps[1];
                 endTrapLeft.SetAdjacentTraps([adjacentTrap0], topEnd);
                 endTrapRight.SetAdjacentTraps([adjacentTrap1], topEnd);
-                TriangulationTrapezoid.Replace(
+                Replace(
                     adjacentTrap0.GetAdjacentTraps(!topEnd),
                     endTrapRight,
                     endTrapLeft);
@@ -482,7 +482,7 @@ internal class TriangulationTrapezoid
         trapTop.TrapezoidsBelow = trapBottom.TrapezoidsBelow;
         foreach (var adjacent in trapBottom.TrapezoidsBelow)
         {
-            TriangulationTrapezoid.Replace(adjacent.TrapezoidsAbove, trapBottom, trapTop);
+            Replace(adjacent.TrapezoidsAbove, trapBottom, trapTop);
         }
 
         // Tree nodes that pointed at the absorbed trapezoids are redirected to the top one, and

@@ -64,10 +64,10 @@ internal readonly struct TriangulationVertex : IComparable<TriangulationVertex>
     {
         // Because collinear points count as not counter-clockwise, touching or overlapping
         // segments can return false.
-        return TriangulationVertex.CounterClockwise(a, b, c) !=
-            TriangulationVertex.CounterClockwise(a, b, d)
-            && TriangulationVertex.CounterClockwise(c, d, a) !=
-                TriangulationVertex.CounterClockwise(c, d, b);
+        return CounterClockwise(a, b, c) !=
+            CounterClockwise(a, b, d)
+            && CounterClockwise(c, d, a) !=
+                CounterClockwise(c, d, b);
     }
 
     /// <summary>
