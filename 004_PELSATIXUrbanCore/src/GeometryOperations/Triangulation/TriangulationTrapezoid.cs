@@ -324,14 +324,14 @@ internal class TriangulationTrapezoid
     {
         // Two passes are made: one over the left halves and one over the right halves of the
         // couples.
-        for (int firstLoop = 0; firstLoop <= 1; firstLoop++)
+        for (int pass = 0; pass <= 1; pass++)
         {
             var trapezoidsStack = new List<TriangulationTrapezoid>
-                { firstLoop == 0 ? createdTrapCouples[0].Left : createdTrapCouples[0].Right };
+                { pass == 0 ? createdTrapCouples[0].Left : createdTrapCouples[0].Right };
 
             for (int coupleIndex = 1; coupleIndex < createdTrapCouples.Count; coupleIndex++)
             {
-                var trap = firstLoop == 0
+                var trap = pass == 0
                     ? createdTrapCouples[coupleIndex].Left
                     : createdTrapCouples[coupleIndex].Right;
                 // Consecutive trapezoids that share both side edges form one run and are merged
@@ -382,20 +382,20 @@ internal class TriangulationTrapezoid
         {
             var endPointOfInsertedEdge =
                 TriangulationEdge.GetEdgeVertex(edge, topEnd);
-            var end1 =
+            var leftBoundEnd =
                 TriangulationEdge.GetEdgeVertex(endTrapLeft.LeftEdge, topEnd);
-            var end2 =
+            var rightBoundEnd =
                 TriangulationEdge.GetEdgeVertex(endTrapRight.RightEdge, topEnd);
             // The edge ends on the left bound, so the left half gets no neighbor on this side and
             // the right half keeps the single neighbor.
-            if (end1 is TriangulationVertex exitLeft && exitLeft == endPointOfInsertedEdge!.Value)
+            if (leftBoundEnd is TriangulationVertex exitLeft && exitLeft == endPointOfInsertedEdge!.Value)
             {
                 if (adjacentTraps.Count != 1)
                 {
                     throw new InvalidOperationException("Inconsistent trapezoid neighborhood.");
                 }
             }
-            else if (end2 is TriangulationVertex exitRight && exitRight
+            else if (rightBoundEnd is TriangulationVertex exitRight && exitRight
                         == endPointOfInsertedEdge!.Value)
             {
                 if (adjacentTraps.Count != 1)
