@@ -11,17 +11,17 @@ public static class PolyCurve2DExtensions
     /// Checks only the two endpoints, which may lie inside or on the curve; the segment between
     /// them is not tested.
     /// </summary>
-    public static bool ContainsOrCoincides(this PolyCurve2D curve, Line line, double tolerence = 1E-05)
+    public static bool ContainsOrCoincides(this PolyCurve2D curve, Line line, double tolerance = 1E-05)
     {
         if(!curve.Geometry.IsClosed)
             return false;
 
-        var from = curve.Geometry.Contains(line.From, Plane.WorldXY, tolerence);
+        var from = curve.Geometry.Contains(line.From, Plane.WorldXY, tolerance);
 
         if (from == PointContainment.Unset || from == PointContainment.Outside)
             return false;
 
-        var to = curve.Geometry.Contains(line.To, Plane.WorldXY, tolerence);
+        var to = curve.Geometry.Contains(line.To, Plane.WorldXY, tolerance);
 
         if (to == PointContainment.Unset || to == PointContainment.Outside)
             return false;
@@ -40,10 +40,10 @@ public static class PolyCurve2DExtensions
         {
             // Closed splitters are cut into two open pieces at parameter 0.5 so each can be offset
             // as an open strip.
-            var sp = x.Geometry.IsClosed
+            var pieces = x.Geometry.IsClosed
                 ? x.Geometry.Split(0.5).ToList()
                 : [x.Geometry];
-            splitCurves.AddRange(sp);
+            splitCurves.AddRange(pieces);
         }
 
         if(splitCurves.Count == 0)
@@ -51,7 +51,7 @@ public static class PolyCurve2DExtensions
 
         // Each splitter becomes a thin band, smallOffset on each side, which the boolean
         // difference can subtract from the region.
-        var splitters2 = splitCurves.SelectMany(x => x.OffsetBothWays(smallOffset, Plane.WorldXY, tolerance));
+        var splitterBands = splitCurves.SelectMany(x => x.OffsetBothWays(smallOffset, Plane.WorldXY, tolerance));
 
         // The outline is offset by smallOffset before subtracting the bands.
         var polygonOffset = polygon.Geometry.Offset(Plane.WorldXY, smallOffset, tolerance, CurveOffsetCornerStyle.Sharp)
@@ -60,7 +60,7 @@ public static class PolyCurve2DExtensions
         if(polygonOffset is null)
             return [polygon];
 
-        var parts = Curve.CreateBooleanDifference(polygonOffset, splitters2, tolerance)
+        var parts = Curve.CreateBooleanDifference(polygonOffset, splitterBands, tolerance)
             .ToList();
 
         // Zero or one part means the splitters did not divide the polygon, so the original is
