@@ -99,7 +99,7 @@ namespace PELSATIX.Urban.Core.ModelActions
         /// If the original hole center (from the transit profile hole) is within tolerance
         /// of a captured centroid, preserves the original Use. Otherwise uses the nearest centroid.
         /// </summary>
-        private static Use ResolveUse(Models.GeometryElements.PolyCurve2D hole,
+        private static Use ResolveUse(PolyCurve2D hole,
             List<(Point3d Centroid, Use Use)> oldCentroids, Point3d? originalHoleCentroid, UrbanModel model)
         {
             // With no captured centroids, every parcel falls back to the use named "Public".
