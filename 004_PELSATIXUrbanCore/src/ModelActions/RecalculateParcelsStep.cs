@@ -99,7 +99,7 @@ namespace PELSATIX.Urban.Core.ModelActions
         /// If the original hole center (from the transit profile hole) is within tolerance
         /// of a captured centroid, preserves the original Use. Otherwise uses the nearest centroid.
         /// </summary>
-        private static Use ResolveUse(PolyCurve2D hole,
+        private static Use ResolveUse(PolyCurve2D parcelCurve,
             List<(Point3d Centroid, Use Use)> oldCentroids, Point3d? originalHoleCentroid, UrbanModel model)
         {
             // With no captured centroids, every parcel falls back to the use named "Public".
@@ -120,13 +120,13 @@ namespace PELSATIX.Urban.Core.ModelActions
                     return nearestOriginal.Use;
             }
 
-            var holeCentroid = ComputeCentroid(hole.Geometry);
-            if (holeCentroid == null)
+            var parcelCentroid = ComputeCentroid(parcelCurve.Geometry);
+            if (parcelCentroid == null)
                 return model.GetUse("Public");
 
             // Nearest by straight distance, e.g. centroids at (0,0) and (10,0) with a piece at
             // (4,0) picks the first.
-            return oldCentroids.OrderBy(x => x.Centroid.DistanceTo(holeCentroid.Value)).First().Use;
+            return oldCentroids.OrderBy(x => x.Centroid.DistanceTo(parcelCentroid.Value)).First().Use;
         }
 
         private static Point3d? ComputeCentroid(Curve curve)
