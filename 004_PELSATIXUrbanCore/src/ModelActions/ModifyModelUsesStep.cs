@@ -59,8 +59,7 @@ namespace PELSATIX.Urban.Core.ModelActions
             // changes reach them without reassignment.
             var affectedGeometryIds = GatherIdsByUse(model, use);
 
-            var idsOut = affectedGeometryIds;
-            return new StepResult(idsOut, idsOut);
+            return new StepResult(affectedGeometryIds, affectedGeometryIds);
         }
 
         private StepResult Remove(UrbanModel model, UseModificationData data)
