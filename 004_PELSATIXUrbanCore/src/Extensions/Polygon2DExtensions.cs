@@ -31,9 +31,7 @@ public static class Polygon2DExtensions
         if (splittersL.Any(x => x.Geometry.Degree > 1))
             return [polygon];
 
-        var result = PolyCurve2D.Create(polygon.Geometry)!.Split(splitters, tolerance).Select(x => Polygon2D.Create(x.Geometry)).ToList();
-
-        return result;
+        return PolyCurve2D.Create(polygon.Geometry)!.Split(splitters, tolerance).Select(x => Polygon2D.Create(x.Geometry)).ToList();
     }
 
     public static List<Point3d> Points(this Polygon2D polygon)

@@ -33,8 +33,7 @@ public static class PolylineExtensions
         var (bb, m) = ComputeMinAreaOrientedBox(hullPoints);
 
         var result = bb.ToPolylineXY();
-        Transform inverse;
-        if (!m.TryGetInverse(out inverse))
+        if (!m.TryGetInverse(out var inverse))
             return null!;
 
         // The box is built in the rotated frame and moved back into world coordinates by the

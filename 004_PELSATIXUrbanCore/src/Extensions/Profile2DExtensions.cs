@@ -31,7 +31,7 @@ public static class Profile2DExtensions
         Curve[] holeCurves;
         if (finiteVoids.Count == 0)
         {
-            holeCurves = [(Curve)polygon];
+            holeCurves = [polygon];
         }
         else
         {
@@ -43,9 +43,7 @@ public static class Profile2DExtensions
                 return profile;
         }
 
-        var updatedProfile = new Profile2D(new PolyCurve2D(holeCurves[0]), infiniteVoids);
-
-        return updatedProfile ?? profile;
+        return new Profile2D(new PolyCurve2D(holeCurves[0]), infiniteVoids);
     }
 
     public static bool Contains(this Profile2D profile, Line line, double tolerance = 1e-5)
