@@ -9,7 +9,7 @@ namespace PELSATIX.Urban.Core.Extensions;
 
 public static class Polygon2DExtensions
 {
-    public static Point3d Centroid(this Polygon2D polygon) => Rhino.Geometry.AreaMassProperties.Compute(polygon.Geometry).Centroid;
+    public static Point3d Centroid(this Polygon2D polygon) => AreaMassProperties.Compute(polygon.Geometry).Centroid;
 
     public static IEnumerable<Line> Segments(this Polygon2D polygon)
     {
