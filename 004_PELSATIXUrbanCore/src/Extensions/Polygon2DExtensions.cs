@@ -54,10 +54,10 @@ public static class Polygon2DExtensions
         {
             if (!intersection.IsOverlap)
             {
-                Point3d pA = intersection.PointB;
+                Point3d pointOnLine = intersection.PointB;
 
                 // If distance > 0, it's NOT an endpoint
-                if (pA.DistanceTo(fromPoint).GreaterThan(0, 1E-5) && pA.DistanceTo(toPoint).GreaterThan(0, 1E-5))
+                if (pointOnLine.DistanceTo(fromPoint).GreaterThan(0, 1E-5) && pointOnLine.DistanceTo(toPoint).GreaterThan(0, 1E-5))
                     return false;
             }
         }

@@ -30,10 +30,10 @@ public static class PolylineExtensions
         var hullPoints = hull.Select(p => new Point3d(p.X, p.Y, 0)).ToList();
         // The rotation that gives the smallest box is kept so the box can be rotated back into
         // place.
-        var (bb, m) = ComputeMinAreaOrientedBox(hullPoints);
+        var (bb, rotation) = ComputeMinAreaOrientedBox(hullPoints);
 
         var result = bb.ToPolylineXY();
-        if (!m.TryGetInverse(out var inverse))
+        if (!rotation.TryGetInverse(out var inverse))
             return null!;
 
         // The box is built in the rotated frame and moved back into world coordinates by the
@@ -53,9 +53,9 @@ public static class PolylineExtensions
         // hull edge.
         for (int i = 0; i < hullPoints.Count; i++)
         {
-            var pt2 = hullPoints[i];
+            var start = hullPoints[i];
             var mat = Transform.Rotation(
-                hullPoints[(i + 1) % hullPoints.Count].ToVector3d() - pt2.ToVector3d(), Vector3d.XAxis, pt2);
+                hullPoints[(i + 1) % hullPoints.Count].ToVector3d() - start.ToVector3d(), Vector3d.XAxis, start);
             var bb = new BoundingBox(hullPoints, mat);
             if (bb.Area < minArea)
             {

@@ -9,41 +9,41 @@ public static class Profile2DExtensions
 {
     public static Profile2D WithoutPeripheralVoids(this Profile2D profile, double tolerance = 1e-5)
     {
-        var infiniteVoids = new List<PolyCurve2D>();
-        var finiteVoids = new List<PolyCurve2D>();
+        var innerVoids = new List<PolyCurve2D>();
+        var peripheralVoids = new List<PolyCurve2D>();
 
         var polygon = profile.Outline.Geometry;
         foreach (var x in profile.Holes)
         {
             // Counts the hole's vertices that lie within tolerance of the outline.
-            var s = x
+            var verticesOnOutline = x
                 .Points()
                 .Count(p => polygon.ClosestPoint(p, out var _, tolerance));
 
             // Holes with at least two vertices on the outline are cut into the outline. Holes
             // touching it at one vertex or none are kept as holes.
-            if (s > 1)
-                finiteVoids.Add(x);
+            if (verticesOnOutline > 1)
+                peripheralVoids.Add(x);
             else
-                infiniteVoids.Add(x);
+                innerVoids.Add(x);
         }
 
-        Curve[] holeCurves;
-        if (finiteVoids.Count == 0)
+        Curve[] outlineCurves;
+        if (peripheralVoids.Count == 0)
         {
-            holeCurves = [polygon];
+            outlineCurves = [polygon];
         }
         else
         {
-            holeCurves = Curve.CreateBooleanDifference(polygon, finiteVoids.Select(x => x.Geometry), tolerance);
+            outlineCurves = Curve.CreateBooleanDifference(polygon, peripheralVoids.Select(x => x.Geometry), tolerance);
 
             // If the subtraction does not give exactly one region, the profile is returned
             // unchanged.
-            if (holeCurves.Length != 1)
+            if (outlineCurves.Length != 1)
                 return profile;
         }
 
-        return new Profile2D(new PolyCurve2D(holeCurves[0]), infiniteVoids);
+        return new Profile2D(new PolyCurve2D(outlineCurves[0]), innerVoids);
     }
 
     public static bool Contains(this Profile2D profile, Line line, double tolerance = 1e-5)
