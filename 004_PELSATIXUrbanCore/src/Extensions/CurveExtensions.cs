@@ -1,3 +1,4 @@
+using PELSATIX.Primitives;
 using PELSATIX.Primitives.Extensions;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
@@ -40,7 +41,7 @@ public static class CurveExtensions
         // the 1e-5 check.
         var plane = new Plane(curve.PointAtStart, Vector3d.ZAxis);
         var bbox = curve.GetBoundingBox(plane);
-        return bbox.Min.Z.AlmostEquals(bbox.Max.Z, 1e-5);
+        return bbox.Min.Z.AlmostEquals(bbox.Max.Z, NumericTolerance.Default);
     }
 
     /// <summary>

@@ -1,3 +1,4 @@
+using PELSATIX.Primitives;
 using PELSATIX.Primitives.Extensions;
 using PELSATIX.Urban.Core.Models.GeometryElements;
 using Rhino;
@@ -57,7 +58,7 @@ public static class Polygon2DExtensions
                 Point3d pointOnLine = intersection.PointB;
 
                 // If distance > 0, it's NOT an endpoint
-                if (pointOnLine.DistanceTo(fromPoint).GreaterThan(0, 1E-5) && pointOnLine.DistanceTo(toPoint).GreaterThan(0, 1E-5))
+                if (pointOnLine.DistanceTo(fromPoint).GreaterThan(0, NumericTolerance.Default) && pointOnLine.DistanceTo(toPoint).GreaterThan(0, NumericTolerance.Default))
                     return false;
             }
         }

@@ -1,6 +1,7 @@
 using PELSATIX.Urban.Core.Models.GeometryElements;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
+using PELSATIX.Primitives;
 using PELSATIX.Primitives.Extensions;
 
 namespace PELSATIX.Urban.Core.Extensions;
@@ -68,7 +69,7 @@ public static class Profile2DExtensions
 
             // One crossing is allowed only if it is an overlap or lies at an end of the line, so
             // the line may touch a hole's edge but not pass through it.
-            if (intersections.Count == 1 && (intersections[0].IsOverlap || intersections[0].ParameterB.AlmostEquals(0, 1e-5) || intersections[0].ParameterB.AlmostEquals(1, 1e-5)))
+            if (intersections.Count == 1 && (intersections[0].IsOverlap || intersections[0].ParameterB.AlmostEquals(0, NumericTolerance.Default) || intersections[0].ParameterB.AlmostEquals(1, NumericTolerance.Default)))
                 continue;
             else
                 return false;
