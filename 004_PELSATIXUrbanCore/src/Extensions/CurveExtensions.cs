@@ -132,12 +132,12 @@ public static class CurveExtensions
 
         // The end caps join the start points to each other and the end points to each other, using
         // the first and last pieces when an offset comes back in several pieces.
-        var transitStart = new Line(
+        var startCap = new Line(
             offsetPositive.PointAtStart,
             offsetNegative.PointAtStart)
             .ToNurbsCurve();
 
-        var transitEnd = new Line(
+        var endCap = new Line(
             offsetPositiveEnd.PointAtEnd,
             offsetNegativeEnd.PointAtEnd)
             .ToNurbsCurve();
@@ -153,9 +153,9 @@ public static class CurveExtensions
         var joined = Curve.JoinCurves(
             [
                 .. offsetPositiveRaw,
-                transitStart,
+                startCap,
                 .. offsetNegativeRawReversed,
-                transitEnd
+                endCap
             ],
             tolerance,
             false,
