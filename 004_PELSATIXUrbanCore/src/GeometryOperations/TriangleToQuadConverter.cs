@@ -52,10 +52,10 @@ internal static class TriangleToQuadConverter
             var best = FindBestMergePair(t, mesh, neighbors, merged);
             if (best.HasValue)
             {
-                var (neighborIdx, uA, sA, sB, uB) = best.Value;
+                var (neighborIdx, uA, s0, s1, uB) = best.Value;
                 // Unshared and shared vertices alternate, so the shared edge becomes a diagonal of
                 // the quad rather than a side.
-                outputQuads.Add((uA, sA, uB, sB));
+                outputQuads.Add((uA, s0, uB, s1));
                 merged[t] = true;
                 merged[neighborIdx] = true;
             }
@@ -149,18 +149,18 @@ internal static class TriangleToQuadConverter
             // The two lengths are the quad's diagonals. Their ratio scores the shape: 3 and 4 give
             // 1.33, and equal diagonals give the best score of 1.
             var sharedEdgeLength = mesh.Vertices[s0].DistanceTo(mesh.Vertices[s1]);
-            var opposingA = mesh.Vertices[uA].DistanceTo(mesh.Vertices[uB]);
+            var opposingDiagonal = mesh.Vertices[uA].DistanceTo(mesh.Vertices[uB]);
 
-            var minEdge = Math.Min(sharedEdgeLength, opposingA);
-            var maxEdge = Math.Max(sharedEdgeLength, opposingA);
+            var minDiagonal = Math.Min(sharedEdgeLength, opposingDiagonal);
+            var maxDiagonal = Math.Max(sharedEdgeLength, opposingDiagonal);
 
             // A near-zero diagonal would make the ratio divide by zero.
-            if (minEdge < 1e-10)
+            if (minDiagonal < 1e-10)
             {
                 continue;
             }
 
-            var aspect = maxEdge / minEdge;
+            var aspect = maxDiagonal / minDiagonal;
             if (aspect < bestAspect)
             {
                 bestAspect = aspect;
